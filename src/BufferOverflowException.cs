@@ -1,0 +1,9 @@
+using System;
+
+public class BufferOverflowException : Exception
+{
+    public BufferOverflowException()
+    {
+
+    }
+}

@@ -1,0 +1,31 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace UI.Windows
+{
+	public class ClanRatingEntry : MonoBehaviour
+	{
+		public Text Tag;
+
+		public Text Name;
+
+		public Text Place;
+
+		public Text Score;
+
+		public Text Members;
+
+		public Image Crown;
+
+		public void UpdateData(int place, ClanRatingsPacket.ClanRatingStruct fe)
+		{
+			// The crown shows only for place 1; places count from 1.
+			Crown.gameObject.SetActive(place == 1);
+			Place.text = place.ToString();
+			Tag.text = fe.shortName;
+			Name.text = fe.longName;
+			Score.text = fe.score.ToString();
+			Members.text = fe.membersCount.ToString();
+		}
+	}
+}

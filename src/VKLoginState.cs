@@ -1,0 +1,9 @@
+public enum VKLoginStateType {
+    Unknown,
+    LoggedIn,
+    NotLoggedIn
+}
+
+public class VKLoginState {
+    public VKLoginStateType loginState = VKLoginStateType.Unknown;
+}
