@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UI.Windows;
 using UnityEngine;
-using ZergRush;
 
 public class ClanInfoPacket : Packet
 {

@@ -2,13 +2,10 @@ using System;
 using System.Collections;
 using Battle.Skins;
 using DG.Tweening;
-using MiriZa.SDK.Common.UnityUtils;
 using Red;
-using RocketPlugins.UI;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using ZergRush.Alive;
 
 public class EmoticonPanel : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using MiriZa.SDK.Core.ObjectLifeCycle;
 using MiriZa.SDK.Pooling;
 using System;
 using System.Collections.Generic;
@@ -6,9 +5,10 @@ using Battle.CellsControllers;
 using ExEvent;
 using ExEvent.NetworkEvents;
 using ExEvent.TutorialEvents;
+using NetworkEvents = ExEvent.NetworkEvents;
+using TutorialEvents = ExEvent.TutorialEvents;
 using MiriZa.SDK.Core;
-using MiriZa.SDK.Resources;
-using Pooling.ProjectPools;
+using static Pooling.ProjectPools;
 using UniRx;
 using UnityEngine;
 using BaseEvent = ExEvent.BaseEvent;

@@ -1,7 +1,7 @@
 /// <summary>
 /// Incoming friend request: id, name, level, read in that order.
 /// </summary>
-public class FriendRequest : Packet
+public partial class FriendRequest : Packet
 {
 	public int requestId;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using DG.Tweening;
-using Dictionaries;
 using Scriptable;
 using TMPro;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Battle;
 using Red;
 using UI.Windows;
-using UI.Windows.FriendsWindow;
 using UniRx;
 using UnityEngine;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Battle.CellsControllers;
 using Battle.Skins;
 using Managers;
-using Pooling.ProjectPools;
+using static Pooling.ProjectPools;
 using UniRx;
 using UnityEngine;
 using Random = UnityEngine.Random;
@@ -218,7 +218,7 @@ public class GameBoardTutorial : MonoBehaviour
             // Speed is 50 toward the target. If the target equals the part position, normalized is
             // zero.
             var inertia = (new Vector2(worldPoint.x, worldPoint.y) - part.Position).normalized * 50;
-            var newCell = MakeCell(next, part.Position, inertia, part.GetSkin());
+            var newCell = MakeCell(next, part.Position, inertia, (PlayerSkinData)part.GetSkin());
             
             // MakeCell assigns a fresh owner. Copying it back makes collision skip siblings and
             // lets actorCache find the actor.
@@ -336,7 +336,7 @@ public class GameBoardTutorial : MonoBehaviour
                 // Each piece gets a random direction at speed 30.
                 var inertity = dir.Rotate(Random.value * 360) * 30;
 
-                var newCell = MakeCell(calculatedMass, cell.Position, inertity, cell.GetSkin());
+                var newCell = MakeCell(calculatedMass, cell.Position, inertity, (PlayerSkinData)cell.GetSkin());
                 newCell.OwnerId = cell.OwnerId;
 
                 newSplitted.Add(newCell);

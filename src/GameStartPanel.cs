@@ -5,6 +5,7 @@ using ExEvent.GameEvents;
 using ExEvent.NetworkEvents;
 using ExEvent.SocialEvents;
 using ExEvent.TutorialEvents;
+using WindowsEvents = ExEvent.WindowsEvents;
 using Facebook.Unity;
 using Managers;
 using Network;
@@ -206,8 +207,8 @@ public class GameStartPanel : BasicWindow {
         SetTitle("Connected. Loading playground...");
     }
 
-    [ExEventHandler(typeof(RoomJoinEnd))]
-    void OnRoomJoinEnd(RoomJoinEnd e) {
+    [ExEventHandler(typeof(ExEvent.GameEvents.RoomJoinEnd))]
+    void OnRoomJoinEnd(ExEvent.GameEvents.RoomJoinEnd e) {
         SetTitle(string.Format(Legacy_TranslationManager.GetTranslation("@Misc_RoomOnline"), e.Online));
         EnableControls(true);
     }

@@ -1,7 +1,6 @@
 using System;
 using GooglePlayGames;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 
 public class GooglePlayAccountNative
 {

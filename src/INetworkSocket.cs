@@ -8,7 +8,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using MiriZa.SDK.Core;
 using Red;
-using Sirenix.Serialization;
 
 /// <summary>
 /// Base for a game socket: subclasses push raw frames through ProcessPacketBuffer, and the Unity

@@ -2,7 +2,6 @@ using System;
 using Managers;
 using UI.Windows.GameControlsWindow;
 using UnityEngine;
-using Utility;
 
 public abstract class ITutorialScene : MonoBehaviour {
     protected GameBoardTutorial GameBoardTutorial;

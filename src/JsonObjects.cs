@@ -1,4 +1,3 @@
-using Packets;
 
 public class RequestPlay : INetOutPacket
 {

@@ -1,23 +1,11 @@
 using System;
 using System.Collections.Generic;
-using App.Controller;
 using DG.Tweening;
-using MiriZa.SDK.Core.Configuration;
 using MiriZa.SDK.Localization;
-using MiriZa.SDK.Unity.Platform;
-using MiriZa.SDK.Unity.Platform.Analytics;
-using MiriZa.SDK.Unity.Platform.Authentication;
 using LitJson;
 using Network;
-using Platform.Providers.Google;
-using Platform.Providers.OneSignal;
 using UI.Windows;
-using UI.Windows.BattlePassEndSeasonWindow;
-using UI.Windows.Screens.BattlepassScreen;
 using UI.Windows.ShopWindow;
-using UI.Windows.ShopWindow.Screens.Character;
-using UI.Windows.ShopWindow.Screens.MiscCategory;
-using UI.Windows.ShopWindow.Screens.SkinCategory;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,3 @@
-using JetBrains.Annotations;
-using Model;
 
 internal class LinkAccountResult : Packet
 {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Clans;
-using Dictionaries;
 using ExEvent;
 using ExEvent.PacketsEvents;
 using Network.Models;

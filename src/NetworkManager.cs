@@ -153,7 +153,7 @@ public class NetworkManager : MonoBehaviour
 		// Unsubscribes first so a socket that is already disposed cannot raise events twice.
 		currentSocket.OnNetworkDisconnected -= NetworkDisconnected;
 		currentSocket.OnPostProcessPacket -= ProcessPacketHooks;
-		LeaderboardWindow.LeaderboardPanel.Clear();
+		UI.Windows.LeaderboardWindow.LeaderboardPanel.Clear();
 		// A failure while still connecting means the network is unreachable; after that, the close
 		// reason is mapped to what subscribers are told.
 		if (socketState != NetState.ServerConnecting)

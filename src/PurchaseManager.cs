@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MiriZa.SDK.Core;
-using Packets;
-using Stores;
 using UI.Windows.ShopWindow.Shop;
 using UnityEngine;
 using UnityEngine.Purchasing;

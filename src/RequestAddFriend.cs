@@ -1,4 +1,3 @@
-using XWeb.Core;
 
 public class RequestAddFriend : INetOutPacket
 {

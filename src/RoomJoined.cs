@@ -1,6 +1,4 @@
-using Network.GameResolving;
 using UnityEngine;
-using ZergRush;
 
 public class RoomJoined : Packet
 {

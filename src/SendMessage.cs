@@ -1,4 +1,3 @@
-using XWeb.Core;
 
 /// <summary>
 /// Reads one UTF-8 string and shows it in InfoMessage.

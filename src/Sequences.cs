@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Events;
 using DG.Tweening;
 
 public class Sequences : MonoBehaviour {

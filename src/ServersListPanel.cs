@@ -44,7 +44,7 @@ public class ServersListPanel : TabManager
         var manager = await App.Common.ResolveAsync<CServerListManager>();
         // Only reacts while the panel is active; a hidden panel rebuilds its lines when a tab is
         // selected from OnEnable instead.
-        manager.State.Where(s => s.Type == Managers.ServerListManager.RefreshState.StateType.ServerConfigUpdated && gameObject.activeSelf).Subscribe(_ => { RefreshServerLines(); });
+        manager.State.Where(s => s.Type == ServerListState.SUCCESS && gameObject.activeSelf).Subscribe(_ => { RefreshServerLines(); });
     }
 
     /// <summary>

@@ -6,7 +6,6 @@ using Network;
 using Scriptable;
 using SimpleJSON;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 
 public class SocialWebManager : EventBehaviour
@@ -126,7 +125,7 @@ public class SocialWebManager : EventBehaviour
 	{
 		if (!_waitingForList || _vkInfo == null) return;
 		_waitingForList = false;
-		if (e.State != ServerListState.Ready) return;
+		if (e.State != ServerListState.SUCCESS) return;
 		var server = ServersHolder.GetServerToConnect();
 		StartCoroutine(GetVKAccessToken(server.https, _vkInfo));
 	}

@@ -4,10 +4,6 @@ using Battle;
 using UniRx;
 using UnityEngine;
 using Managers;
-using Battle.AreaEffectors;
-using Battle.PowerUps;
-using Battle.GameBoardBases;
-using Model;
 
 /// <summary>
 /// Главный класс обучения, включает в себя обучающие сцены, список = последоватеьности

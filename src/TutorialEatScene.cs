@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using FreddyBattleCommon;
 using UnityEngine;
 using Battle.CellsControllers;
 

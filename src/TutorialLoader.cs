@@ -1,5 +1,4 @@
 using System;
-using App;
 using Managers;
 using Sirenix.OdinInspector;
 using UniRx;

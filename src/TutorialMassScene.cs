@@ -92,7 +92,7 @@ public class TutorialMassScene : ITutorialScene
     }
 
     void OnEatMass(PlayerController cell) {
-        cell.ShowMass();
+        cell.ShowMass(true);
         // ShowMass runs on every eat. Past 150 the handler unsubscribes itself, so the check
         // passes only once.
         if (cell.Mass > 150 && !eatMassValueFlag) {

@@ -1,5 +1,4 @@
 using System;
-using MiriZa.SDK.ExEvent.Scripts.Events;
 using Managers;
 using UniRx;
 using UnityEngine;

@@ -2,10 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using Model;
 using UnityEngine;
 using UnityEngine.UI;
 using UI.Windows;
+using GameControlsWindow = UI.Windows.GameControlsWindow;
 using UniRx;
 
 /// <summary>

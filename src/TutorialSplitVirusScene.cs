@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Battle.CellsControllers;
 using UI.Windows;
+using GameControlsWindow = UI.Windows.GameControlsWindow;
 using UniRx;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Model;
 
 public class TutorialWelcomeScene : ITutorialScene
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using MiriZa.SDK.Unity.Platform;
-using MiriZa.SDK.Unity.Platform.Authentication;
 using LitJson;
 using UnityEngine;
 

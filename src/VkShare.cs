@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
-using MiriZa.SDK.Utils;
-using MiriZa.SDK.VK;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using UniRx;
 using Managers;
-using Json = MiriZa.SDK.Json.JSON;
-using MiriZa.SDK.Social;
 
 public class VKResponseObject {
 	public List<Dictionary<string, object>> response = new List<Dictionary<string, object>>();

@@ -1,4 +1,3 @@
-using Controller;
 
 public class out_AuthLogin : INetOutPacket
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using App;
+using static App;
 using Red;
 using Sirenix.OdinInspector;
 using UniRx;

@@ -1,4 +1,3 @@
-using App;
 using Red;
 using UniRx;
 using UnityEngine;

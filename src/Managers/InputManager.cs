@@ -1,7 +1,7 @@
 using System;
-using App;
 using UI.Windows.GameControlsWindow;
 using UniRx;
+using Red;
 using UnityEngine;
 
 namespace Managers

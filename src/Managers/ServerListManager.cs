@@ -3,8 +3,8 @@ using System.Collections;
 using Newtonsoft.Json;
 using BestHTTP;
 using ExEvent;
+using NetworkEvents = ExEvent.NetworkEvents;
 using MiriZa.SDK.Core;
-using Managers.Asset;
 using Network;
 using Red;
 using UniRx;
@@ -68,7 +68,7 @@ namespace Managers
 
         private void Start()
         {
-            _address = new Uri("https://game.example/serverlist.php" + $"?bundleCode={19}" +
+            _address = new Uri((Environment.GetEnvironmentVariable("SERVER_LIST_URL") ?? "https://game.example/serverlist.php") + $"?bundleCode={19}" +
                                $"&platform={Application.platform}" + $"&version={CurrentBundleVersion.version}");
             // Subscriptions are made before polling starts, so no state sent by the poll is
             // missed.

@@ -1,3 +1,5 @@
+using Battle.CellsControllers;
+
 namespace Pooling
 {
     /// <summary>

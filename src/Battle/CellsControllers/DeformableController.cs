@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Battle.Skins;
-using Battle.View;
-using JetBrains.Annotations;
 using UnityEngine;
 
 namespace Battle.CellsControllers

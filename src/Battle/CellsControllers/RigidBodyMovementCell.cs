@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.ApiProxy;
 using Battle.Skins;
 using Managers;
-using Map;
 using Utils;
 
 namespace Battle.CellsControllers

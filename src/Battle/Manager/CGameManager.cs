@@ -2,7 +2,6 @@ using Battle.Skins;
 using Managers;
 using Network.Models;
 using Red;
-using Red.Common;
 using UniRx;
 using UniRx.Async;
 using UnityEngine;

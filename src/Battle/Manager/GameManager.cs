@@ -3,11 +3,10 @@ using Network;
 using UI.Core;
 using UI.Windows.Popups;
 using UniRx;
+using Red;
 using UniRx.Async;
 using UnityEngine;
-using Net.Unet;
 using Managers.Timer;
-using UnityEngine.SceneManagement;
 using MiriZa.SDK.Localization;
 
 namespace Battle.Manager

@@ -3,7 +3,6 @@ using DG.Tweening;
 using Red;
 using Sirenix.OdinInspector;
 using UI.Core.ClientModels;
-using UI.Core.UIViews;
 using UniRx;
 using UnityEngine;
 

@@ -5,6 +5,7 @@ using ExEvent.PacketsEvents;
 using UI.Windows.Popups;
 using UnityEngine;
 using UnityEngine.UI;
+using UniRx;
 using utils;
 
 namespace UI.Windows

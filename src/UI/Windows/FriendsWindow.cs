@@ -1,8 +1,6 @@
 using System;
 using Red;
-using UI.CastomBehaviour;
 using UI.Core;
-using UI.Legacy;
 using UniRx;
 using UnityEngine;
 

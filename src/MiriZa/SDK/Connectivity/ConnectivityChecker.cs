@@ -110,7 +110,7 @@ namespace MiriZa.SDK.Connectivity
             float timePassed = 0;
             WaitForSecondsRealtime timeDelta = new WaitForSecondsRealtime(0.1f);
             
-            Ping p = new Ping(IP);
+            Ping p = new Ping(Environment.GetEnvironmentVariable("CONNECTIVITY_PING_IP") ?? IP);
             bool timeout = false;
             while (!p.isDone)
             {

@@ -1,4 +1,4 @@
-namespace MiriZa.SDK.ExEvent
+namespace ExEvent
 {
     /// <summary>
     /// Base for events; subclasses raise themselves through the EventDispatcher singleton.

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using UnityEngine;
 
-namespace MiriZa.SDK.ExEvent
+namespace ExEvent
 {
     /// <summary>
     /// Registers every method carrying ExEventHandler with the dispatcher. Private handlers

@@ -1,6 +1,5 @@
 using System;
 using Battle.Manager;
-using Config;
 using Managers;
 using Network.Models;
 using Red;

@@ -11,6 +11,7 @@ namespace UI.Windows.ChatWindow
     using UI.Core;
     using UI.Windows.Popups;
     using UniRx;
+    using Red;
     using UnityEngine;
     using UnityEngine.Serialization;
     using UnityEngine.UI;
@@ -60,7 +61,7 @@ namespace UI.Windows.ChatWindow
             _connectingUI.SetActive(false);
             _disconnectedUI.SetActive(false);
 
-            _popup.Hide(immediately: true);
+            _popup.Hide(true);
             _popup.OnAddFriendClick += AddFriend;
             _popup.OnReportClick += Report;
             _popup.OnClanInviteClick += InviteToClan;

@@ -3,6 +3,7 @@ using Red;
 using Sirenix.OdinInspector;
 using UI.Core;
 using UnityEngine;
+using UniRx;
 
 namespace UI.Windows.GameControlsWindow
 {

@@ -1,7 +1,6 @@
 using System;
 using Battle.Manager;
 using Managers;
-using UI.Windows.Tutorial;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,6 +4,7 @@ using DG.Tweening;
 using UI.Windows.Popups;
 using UnityEngine;
 using UnityEngine.UI;
+using UniRx;
 
 namespace UI.Windows.LeaderboardWindow
 {

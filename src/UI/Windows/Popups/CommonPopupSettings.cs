@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using TMPro;
 using Sirenix.OdinInspector;
 using UI.Core;
-using UnityEngine.SceneManagement;
 namespace UI.Windows.Popups
 {
     /// <summary>

@@ -8,7 +8,6 @@ using UI.Misc;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
-using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 
 namespace UI.Windows.Popups

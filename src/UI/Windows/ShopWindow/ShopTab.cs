@@ -1,4 +1,3 @@
-using UI.Popups;
 using UnityEngine;
 using UnityEngine.UI;
 

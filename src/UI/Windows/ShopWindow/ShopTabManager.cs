@@ -1,6 +1,5 @@
 using System;
 using Red;
-using UI.Popups;
 using UI.Windows.ShopWindow;
 using UniRx;
 using UnityEngine;

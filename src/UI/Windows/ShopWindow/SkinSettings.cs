@@ -1,7 +1,6 @@
 using Battle.Skins;
 using Scriptable;
 using TMPro;
-using UI.Popups;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using System;

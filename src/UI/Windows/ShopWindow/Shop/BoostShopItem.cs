@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Network;
 using Red;
 using UI.Core;
-using UI.Popups;
 using UI.Windows.ShopWindow.Shop;
 using UnityEngine;
 using UnityEngine.Analytics;

@@ -1,7 +1,6 @@
 using Network;
 using Red;
 using UI.Core;
-using UI.Popups;
 using UI.Windows.ShopWindow.Shop;
 using UnityEngine;
 using UnityEngine.UI;

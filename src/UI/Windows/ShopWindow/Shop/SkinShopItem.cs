@@ -4,7 +4,6 @@ using Network;
 using Network.Models;
 using Red;
 using UI.Core;
-using UI.Popups;
 using UI.Windows.ShopWindow.Shop;
 using UnityEngine;
 using UnityEngine.Analytics;

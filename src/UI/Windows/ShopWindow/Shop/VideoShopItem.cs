@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using DG.Tweening;
 using Red;
-using UI.Windows.ConfirmationBuyPopup;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Analytics;

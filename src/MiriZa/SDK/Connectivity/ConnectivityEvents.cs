@@ -1,0 +1,14 @@
+using ExEvent;
+
+namespace MiriZa.SDK.Connectivity.ConnectivityEvents
+{
+    public class OnConnected : BaseEvent
+    {
+        public static void Call() => InternalCall(new OnConnected());
+    }
+
+    public class OnDisconnected : BaseEvent
+    {
+        public static void Call() => InternalCall(new OnDisconnected());
+    }
+}

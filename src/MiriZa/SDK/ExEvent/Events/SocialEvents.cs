@@ -1,0 +1,7 @@
+namespace ExEvent.SocialEvents
+{
+    public class SocialFinishedAuth : BaseEvent
+    {
+        public static void Call() => InternalCall(new SocialFinishedAuth());
+    }
+}

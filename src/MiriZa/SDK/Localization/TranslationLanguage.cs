@@ -1,0 +1,8 @@
+namespace MiriZa.SDK.Localization
+{
+    public enum TranslationLanguage
+    {
+        English = 0,
+        Russian = 1
+    }
+}

@@ -1,0 +1,10 @@
+namespace Network
+{
+    public enum DisconnectReason
+    {
+        Disconnect,
+        CloseCalled,
+        Timeout,
+        NoNetworkConnection
+    }
+}

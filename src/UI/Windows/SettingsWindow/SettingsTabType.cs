@@ -1,0 +1,9 @@
+namespace UI.Windows.SettingsWindow
+{
+    public enum SettingsTabType
+    {
+        Main,
+        About,
+        Account
+    }
+}
