@@ -43,8 +43,8 @@ public class LevelPanelUI : EventBehaviour
         var _levelTo = _level + 1;
         // Exp needed to reach the current level; level 1 starts at 0.
         var from = _level <= 1 ? 0L : _expLevels[_level - 2];
-        // Throws for level 101 or above, since the cache only goes to key 100.
-        var to = _expLevels[_levelTo - 1];
+        // Exp needed to reach the next level, the end of the current level's span.
+        var to = _expLevels[_level - 1];
         _exp -= from;
         to -= from;
         var _progress = ((float)_exp / (float)to);

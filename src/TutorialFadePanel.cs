@@ -60,7 +60,7 @@ public class TutorialFadePanel : MonoBehaviour, IPointerClickHandler
 
     void Start()
     {
-        var buttons = GameStartPanel.Instance.GetComponentsInChildren<Button>();
+        var buttons = GameStartPanel.Instance.GetComponentsInChildren<Button>(true);
         // First throws unless GameStartPanel has a child Button tagged PlayButton, and
         // GameStartPanel.Instance must be set before this Start.
         PlayButton = buttons.First(button => button.CompareTag("PlayButton"));

@@ -81,7 +81,7 @@ namespace Battle.Manager
                 .DistinctUntilChanged()
                 .Subscribe(s => HiScore.Value = s);
 
-            GameState.Select(s => s == Manager.GameState.MenuConnected).Subscribe(_ => SubmitHiScore.Execute(HiScore.Value));
+            GameState.Where(s => s == Manager.GameState.MenuConnected).Subscribe(_ => SubmitHiScore.Execute(HiScore.Value));
 
             // Any disconnect moves the game to Disconnected, whatever the current state.
             networkManager.OnDisconnected.Subscribe(_ => GameState.Value = Manager.GameState.Disconnected);
