@@ -88,6 +88,7 @@ public class TutorialEatScene : ITutorialScene {
             // Отключаем прослушку координат джойстика
             EnableJoystickEvents(false);
             JoystickReset();
+            TutorialFadePanel.Instance.TutorialSkipButtonHandler -= OnTutorialSkipButton;
             FinishCallback(true);
         }
     }

@@ -50,6 +50,7 @@ public class TutorialJoystickMoveScene : ITutorialScene
         GameBoardTutorial.EnableMoving = false;
         JoystickReset();
         GameBoardTutorial.JoystickMoveHandler -= OnJoystickMove;
+        TutorialFadePanel.Instance.TutorialSkipButtonHandler -= OnTutorialSkipButton;
         FinishCallback(true);
     }
 

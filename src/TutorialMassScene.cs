@@ -111,6 +111,7 @@ public class TutorialMassScene : ITutorialScene
             JoystickReset();
             EnableJoystickEvents(false);
             gameObject.SetActive(false);
+            TutorialFadePanel.Instance.TutorialSkipButtonHandler -= OnTutorialSkipButton;
             FinishCallback(true);
         }
     }

@@ -19,12 +19,16 @@ public class TutorialSceneFinish : ITutorialScene
         TutorialFadePanel.Instance.TutorialSkipButtonHandler += OnTutorialSkipButton;
         InputManager.HideControlsWhileTutorial.Value = true;
         
-        Observable.Timer(TimeSpan.FromSeconds(0.5))
+        _initTimer = Observable.Timer(TimeSpan.FromSeconds(0.5))
             .Subscribe(_ => Init());
     }
 
+    private IDisposable _initTimer;
+    private bool _initialized;
+
     private void Init()
     {
+        _initialized = true;
         TutorialFadePanel.Instance.InitPlayButton();
         TutorialFadePanel.Instance.PlayButton.GetComponent<Canvas>().sortingOrder
             = GameBoardTutorial.topSortingOrder;
@@ -39,6 +43,8 @@ public class TutorialSceneFinish : ITutorialScene
 
     private void OnPlayButtonClick()
     {
+        TutorialFadePanel.Instance.PlayButtonClickHandler -= OnPlayButtonClick;
+        TutorialFadePanel.Instance.TutorialSkipButtonHandler -= OnTutorialSkipButton;
         EnableJoystickEvents(true);
         
         TutorialFinger.Instance.Hide();
@@ -68,12 +74,15 @@ public class TutorialSceneFinish : ITutorialScene
     {
         TutorialFadePanel.Instance.TutorialSkipButtonHandler -= OnTutorialSkipButton;
         TutorialFadePanel.Instance.PlayButtonClickHandler -= OnPlayButtonClick;
+        _initTimer?.Dispose();
         
         TutorialFinger.Instance.GetComponent<Canvas>().sortingOrder = GameBoardTutorial.defSortingOrder;
-        TutorialFadePanel.Instance.PlayButton.GetComponent<Canvas>().sortingOrder
-            = GameBoardTutorial.defSortingOrder;
-        
-        TutorialFadePanel.Instance.DeinitPlayButton();
+        if (_initialized)
+        {
+            TutorialFadePanel.Instance.PlayButton.GetComponent<Canvas>().sortingOrder
+                = GameBoardTutorial.defSortingOrder;
+            TutorialFadePanel.Instance.DeinitPlayButton();
+        }
 
         Skip();
     }

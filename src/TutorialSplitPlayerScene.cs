@@ -61,7 +61,7 @@ public class TutorialSplitPlayerScene : ITutorialScene
 
         // Skip(1) ignores the current value replayed on subscribe, so only the player's own switch
         // of the mode continues the step; Take(1) ends the subscription after that.
-        _gameControls.SplitButtonMode.Skip(1).Take(1).Subscribe(_ => OnSplitButton());
+        _switchDisposable = _gameControls.SplitButtonMode.Skip(1).Take(1).Subscribe(_ => OnSplitButton());
     }
 
     private void OnSplitButton()
@@ -140,6 +140,7 @@ public class TutorialSplitPlayerScene : ITutorialScene
 
         SplitButtonReset();
 
+        TutorialFadePanel.Instance.TutorialSkipButtonHandler -= OnTutorialSkipButton;
         FinishCallback(true);
     }
 
@@ -161,6 +162,8 @@ public class TutorialSplitPlayerScene : ITutorialScene
         TutorialFadePanel.Instance.TutorialSkipButtonHandler -= OnTutorialSkipButton;
         TutorialFadePanel.Instance.SplitPlayerPanelOKButtonClickHandler -= OnSplitPlayerPanelOKButton;
         GameBoardTutorial.EatPlayerHandler -= OnEatPlayerCollision;
+        _switchDisposable?.Dispose();
+        _splitDisposable?.Dispose();
         _layerSave.RestoreLayerRecursively();
         Skip();
     }
@@ -169,6 +172,7 @@ public class TutorialSplitPlayerScene : ITutorialScene
     private BacteriaActor _otherBacteria;
 
     private IDisposable _splitDisposable;
+    private IDisposable _switchDisposable;
 
     /// <summary>
     /// Hidden at load; StartScene is what shows it.

@@ -23,6 +23,7 @@ public class TutorialSplitVirusScene : ITutorialScene
 
   private int shootMassCount = 0;
   private IDisposable _shootDisposable;
+  private IDisposable _switchDisposable;
 
   LayerChanger layerSave = new LayerChanger();
 
@@ -74,7 +75,7 @@ public class TutorialSplitVirusScene : ITutorialScene
     _gameControls.SplitButtonMode.Value = GameControlsWindow.ButtonModeType.Split;
     // Skip(1) drops the value replayed on subscribe and Take(1) ends after one change, so
     // OnSplitButton runs once, on the next mode change.
-    _gameControls.SplitButtonMode.Skip(1).Take(1).Subscribe(_ => OnSplitButton());
+    _switchDisposable = _gameControls.SplitButtonMode.Skip(1).Take(1).Subscribe(_ => OnSplitButton());
   }
 
   private void OnSplitButton()
@@ -245,6 +246,7 @@ public class TutorialSplitVirusScene : ITutorialScene
       SplitButtonReset();
 
       GameBoardTutorial.EnableHandleCameraByActor = true;
+      TutorialFadePanel.Instance.TutorialSkipButtonHandler -= OnTutorialSkipButton;
       FinishCallback(true);
     }
   }
@@ -264,6 +266,8 @@ public class TutorialSplitVirusScene : ITutorialScene
     GameBoardTutorial.PlayerVirusCollisionHandler -= OnPlayerVirusCollision;
     GameBoardTutorial.EatPlayerHandler -= OnEatPlayer;
     GameBoardTutorial.JoystickMoveHandler -= OnJoystickMove;
+    _switchDisposable?.Dispose();
+    _shootDisposable?.Dispose();
 
     layerSave.RestoreLayerRecursively();
 
