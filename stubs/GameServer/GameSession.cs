@@ -31,7 +31,30 @@ namespace GameServer
             _handlers = new Dictionary<int, Action<WireReader>>
             {
                 [Op.AuthLogin] = OnAuthLogin,
-                [Op.Ping] = OnPing
+                [Op.Ping] = OnPing,
+                [Op.RequestPlay] = OnRequestPlay,
+                [Op.RequestMove] = OnRequestMove,
+                [Op.RequestAction] = OnRequestAction,
+                [Op.RequestSpectate] = OnRequestSpectate,
+                [Op.RequestBuy] = OnRequestBuy,
+                [Op.RequestSyncInApp] = OnRequestSyncInApp,
+                [Op.RequestLinkAccount] = OnRequestLinkAccount,
+                [Op.RequestUnlinkAccount] = OnRequestUnlinkAccount,
+                [Op.RequestAddFriend] = OnRequestAddFriend,
+                [Op.RequestAnswerFriend] = OnRequestAnswerFriend,
+                [Op.RequestEditFriend] = OnRequestEditFriend,
+                [Op.RequestRemoveFriend] = OnRequestRemoveFriend,
+                [Op.RequestFriendList] = OnRequestFriendList,
+                [Op.RequestClan] = OnRequestClan,
+                [Op.RequestRemoveClanMember] = OnRequestRemoveClanMember,
+                [Op.RequestDissolveClan] = OnRequestDissolveClan,
+                [Op.CancelClanDissolve] = OnCancelClanDissolve,
+                [Op.RequestCreateClan] = OnRequestCreateClan,
+                [Op.RequestClanInvite] = OnRequestClanInvite,
+                [Op.RequestClanInviteAnswer] = OnRequestClanInviteAnswer,
+                [Op.RequestLeaveClan] = OnRequestLeaveClan,
+                [Op.RequestEditClan] = OnRequestEditClan,
+                [Op.RequestClanRatings] = OnRequestClanRatings
             };
         }
 
@@ -145,7 +168,7 @@ namespace GameServer
                 _world.Leave(previous);
                 previous.Kick();
             }
-            _player = new Player { Account = account, Send = Send, Kick = Drop };
+            _player = new Player { Account = account, Send = Send, Kick = Drop, ClanTag = _world.ClanTagOf(account) };
             account.Online = _player;
             account.LastSeen = DateTime.UtcNow;
 

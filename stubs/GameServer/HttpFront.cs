@@ -62,8 +62,7 @@ namespace GameServer
                         Reply(context, 200, "application/json; charset=utf-8", ServerList(context.Request.QueryString["bundleCode"]));
                         break;
                     case "/chat":
-                        // The chat WebSocket goes here: context.AcceptWebSocketAsync(null), then the chat relay.
-                        Reply(context, 501, "text/plain", "chat not served yet");
+                        _ = ServeChat(context);
                         break;
                     default:
                         Reply(context, 404, "text/plain", "not found");

@@ -37,6 +37,7 @@ namespace GameServer
             }
 
             var world = new World();
+            world.StartBattle();
             var tcp = new TcpListener(IPAddress.Loopback, tcpPort);
             var http = new HttpFront(world, httpPort, tcpPort, minBundle);
             try
