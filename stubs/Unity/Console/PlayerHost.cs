@@ -177,7 +177,8 @@ namespace UnityEngine
 
         private static void ShowObject(GameObject go, int depth, StringBuilder sb)
         {
-            if (go == null || !go.activeInHierarchy)
+            // A closed window is hidden by turning its Canvas off, not the object.
+            if (go == null || !go.activeInHierarchy || go.GetComponent<Canvas>() is Canvas canvas && !canvas.enabled)
             {
                 return;
             }

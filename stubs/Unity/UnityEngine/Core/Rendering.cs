@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine rendering types: Camera, renderers, Mesh, Material, textures, Sprite, TextMesh, Canvas.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -150,21 +151,27 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         private Mesh _mesh;
+        [NonSerialized] private bool _ownMesh;
 
         public Mesh sharedMesh
         {
             get { return _mesh; }
-            set { _mesh = value; }
+            set { _mesh = value; _ownMesh = false; }
         }
 
+        // Like Unity, the first read of mesh gives this filter its own copy of the shared mesh.
         public Mesh mesh
         {
             get
             {
-                if (_mesh == null) _mesh = new Mesh();
+                if (!_ownMesh)
+                {
+                    _mesh = _mesh == null ? new Mesh() : new Mesh { vertices = (Vector3[])_mesh.vertices.Clone(), triangles = (int[])_mesh.triangles.Clone(), uv = (Vector2[])_mesh.uv.Clone(), colors = (Color[])_mesh.colors.Clone() };
+                    _ownMesh = true;
+                }
                 return _mesh;
             }
-            set { _mesh = value; }
+            set { _mesh = value; _ownMesh = true; }
         }
     }
 
