@@ -149,7 +149,7 @@ namespace GameServer
 
             if (_player != null)
                 return;
-            if (protocol != World.Protocol)
+            if (protocol != _world.LoginProtocol)
             {
                 Send(Packets.AuthLoginResult(1, 0));
                 return;

@@ -1,5 +1,6 @@
 // Game-server stand-in: the HTTP side on 127.0.0.1: the server list at /serverlist.php (and later the chat WebSocket at /chat).
 using System;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -109,7 +110,7 @@ namespace GameServer
             var clusters = new JsonObject();
             lock (_world.Sync)
             {
-                foreach (var server in _world.Servers)
+                foreach (var server in _world.Servers.Take(_world.ListedServers))
                 {
                     var rooms = new JsonArray();
                     var online = 0;

@@ -10,13 +10,14 @@ namespace GameServer
 {
     public static class Program
     {
-        private const string Usage = "usage: GameServer [--http <port>] [--tcp <port>] [--min-bundle <code>]";
+        private const string Usage = "usage: GameServer [--http <port>] [--tcp <port>] [--min-bundle <code>] [--login-protocol <n>] [--servers <count>]";
 
         public static int Main(string[] args)
         {
             var httpPort = 8080;
             var tcpPort = 9000;
             var minBundle = 19;
+            var world = new World();
             for (var i = 0; i < args.Length; i++)
             {
                 if (i + 1 >= args.Length || !int.TryParse(args[i + 1], out var value))
@@ -29,6 +30,8 @@ namespace GameServer
                     case "--http": httpPort = value; break;
                     case "--tcp": tcpPort = value; break;
                     case "--min-bundle": minBundle = value; break;
+                    case "--login-protocol": world.LoginProtocol = value; break;
+                    case "--servers": world.ListedServers = value; break;
                     default:
                         Console.Error.WriteLine(Usage);
                         return 2;
@@ -36,7 +39,6 @@ namespace GameServer
                 i++;
             }
 
-            var world = new World();
             world.StartBattle();
             var tcp = new TcpListener(IPAddress.Loopback, tcpPort);
             var http = new HttpFront(world, httpPort, tcpPort, minBundle);

@@ -182,6 +182,9 @@ namespace GameServer
     public partial class World
     {
         public const int Protocol = 19;
+        // What logins must carry, and how many servers the list names: both set from the command line.
+        public int LoginProtocol = Protocol;
+        public int ListedServers = int.MaxValue;
 
         public readonly object Sync = new object();
         public readonly List<GameServerInfo> Servers = new List<GameServerInfo>();

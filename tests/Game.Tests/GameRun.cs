@@ -13,17 +13,27 @@ public sealed class GameRun : IDisposable
 {
     public readonly int HttpPort = FreePort();
     public readonly int TcpPort = FreePort();
-    private readonly Process _server;
+    private readonly string _serverArgs;
+    private Process _server;
     private readonly List<Process> _players = new List<Process>();
     private readonly string _root = Path.Combine(Path.GetTempPath(), "gamerun-" + Guid.NewGuid().ToString("N"));
 
     public GameRun(string serverArgs = "")
     {
         Directory.CreateDirectory(_root);
-        _server = Start("GameServer.dll", $"--http {HttpPort} --tcp {TcpPort} {serverArgs}", _root, null);
+        _serverArgs = serverArgs;
+        StartServer();
+    }
+
+    /// <summary>Starts the server stand-in (again) on the same ports and waits until it listens.</summary>
+    public void StartServer()
+    {
+        _server = Start("GameServer.dll", $"--http {HttpPort} --tcp {TcpPort} {_serverArgs}", _root, null);
         while (!(_server.StandardOutput.ReadLine() ?? throw new Exception("game server ended")).StartsWith("GameServer: http"))
         {
         }
+        // Keep reading so the server never blocks on a full pipe.
+        _ = _server.StandardOutput.ReadToEndAsync();
     }
 
     public string ServerListUrl => $"http://127.0.0.1:{HttpPort}/serverlist.php";
