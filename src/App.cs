@@ -13,6 +13,7 @@ using Scriptable;
 using TMPro;
 using UI.Controls;
 using UI.Core;
+using UI.Core.Extensions;
 using UI.Windows;
 using UI.Windows.ButtonsWindow;
 using UI.Windows.ChatWindow;
@@ -156,6 +157,7 @@ public static class App {
         Engine.SetField(database, "_massSkins", Array.ConvertAll(Values<MassSkin>(), skin => {
             var item = ScriptableObject.CreateInstance<MassSkinItem>();
             Engine.SetField(item, "_skin", skin);
+            Engine.SetField(item, "_worldSprite", Sprite(skin.ToString()));
             return item;
         }));
         return database;
@@ -202,10 +204,17 @@ public static class App {
         leaderboard.gameObject.SetActive(true);
 
         var controls = Hud<GameControlsWindow>(manager);
-        controls.GetComponentInChildren<Joystick>(true).tag = "Joystick";
+        var joystick = controls.GetComponentInChildren<Joystick>(true);
+        joystick.tag = "Joystick";
         var split = controls.GetComponentInChildren<SplitButton>(true);
         split.tag = "SplitButton";
         split.gameObject.AddComponent<Image>();
+        // Over the whole screen: the joystick bottom left, split and feed bottom right (swapping mirrors them).
+        ((RectTransform) controls.transform).Stretch();
+        ((RectTransform) joystick.transform).Stretch();
+        Corner(joystick.Back.rectTransform, 150);
+        Corner((RectTransform) split.transform, -150);
+        Corner((RectTransform) controls.GetComponentInChildren<FeedButton>(true).transform, -300);
         controls.gameObject.SetActive(true);
 
         Window<FriendRequestPopupWindow>(manager).gameObject.SetActive(true);
@@ -220,19 +229,35 @@ public static class App {
         var friendsWindow = Window<FriendsWindow>(manager);
         var friends = (FriendsTabManager) Read(friendsWindow, "_tabManager");
         Tabs<FriendTab, FriendTab.TabType>(friends, "Type");
-        Set((FriendWindowEntry) Read(friends, "_friendEntryTemplate"), "_flagDatabase", flags);
+        var entry = (FriendWindowEntry) Read(friends, "_friendEntryTemplate");
+        Set(entry, "_flagDatabase", flags);
+        // The tag's input shows only while the tag is edited.
+        ((Component) Read(entry, "_tagInput")).gameObject.SetActive(false);
         friendsWindow.gameObject.SetActive(true);
 
         var clanWindow = Window<ClanWindow>(manager);
         var clan = clanWindow.ClanTabManager;
         Tabs<ClanTab, ClanTab.TabType>(clan, "Type");
-        clan.ClanPage.AddComponent<ClanPageUI>();
+        var page = clan.ClanPage.AddComponent<ClanPageUI>();
+        // The clan's texts, buttons and members are on MyClanPage, the dissolve line's text and cancel on DissolveInfo,
+        // the form's fields on CreateFormPage; the description's input shows only while the leader edits it.
+        void Move(GameObject to, params string[] fields) {
+            foreach (var field in fields) {
+                var child = Read(page, field);
+                (child as GameObject ?? ((Component) child).gameObject).transform.SetParent(to.transform, false);
+            }
+        }
+        Move(page.MyClanPage, "_clanMemberTemplate", "clanShortName", "clanLongName", "description", "descriptionInput", "place",
+            "rating", "members", "DissolveButton", "LeaveButton", "DissolveInfo", "_clanMembersRoot");
+        Move(page.DissolveInfo, "DissolveText", "DissolveCancel");
+        Move(page.CreateFormPage, "InputName", "InputTag", "InputDesc");
+        page.descriptionInput.gameObject.SetActive(false);
         var ratings = clan.RatingsPage.AddComponent<ClansRatingsPageUI>();
         Set(ratings, "_ratingTypeButtons", Array.ConvertAll(Values<ClanRatingsType>(),
             type => Add(type.ToString(), ratings.transform, typeof(Button))));
         clan.RatingsPage.SetActive(false);
         clan.LoadingPage.SetActive(false);
-        clanWindow.gameObject.SetActive(true);
+        // Left inactive: it wakes at its first opening, when the login has told whether the player has a clan to load.
 
         var chat = Window<ChatWindow>(manager, typeof(ChatCanvasAnimator));
         var rooms = Add("Rooms", chat.transform);
@@ -243,6 +268,12 @@ public static class App {
         chat.gameObject.SetActive(true);
     }
 
+    // A control 150 up from the bottom, x from the left edge if positive, else from the right.
+    private static void Corner(RectTransform control, float x) {
+        control.anchorMin = control.anchorMax = x > 0 ? Vector2.zero : Vector2.right;
+        control.anchoredPosition = new Vector2(x, 150);
+    }
+
     private static void SettingsWindow(Transform manager) {
         var window = Window<SettingsWindow>(manager);
         var tabs = (SettingsTabManager) Read(window, "_settingsTabManager");
@@ -250,25 +281,31 @@ public static class App {
         tabs.MainPage.AddComponent<SettingsMainTab>();
         var account = tabs.AccountPage.AddComponent<SettingsAccountUI>();
         account.panelProccess.gameObject.SetActive(false);
+        account.progressText.transform.SetParent(account.panelProccess, false);
         foreach (var row in new[] {typeof(SettingsFacebookAccountUI), typeof(SettingsVKAccountUI), typeof(SettingsGooglePlayAccountUI),
                      typeof(SettingsTwitterAccountUI), typeof(SettingsAppleGameCenterAccountUI)})
             Add(row.Name, account.panelAccounts, row);
+        // The player id and the version are on the About page, the account level on the Account page.
+        foreach (var (field, page) in new[] {("_deviceId", tabs.AboutPage), ("_appVersion", tabs.AboutPage), ("_accountLevel", tabs.AccountPage)})
+            ((Component) Read(window, field)).transform.SetParent(page.transform, false);
         var languages = (List<LanguageButton>) Read(window, "_langs");
         foreach (var language in Values<TranslationLanguage>()) {
             var button = Add(language.ToString(), window.transform, typeof(Image), typeof(LanguageButton)).GetComponent<LanguageButton>();
             button.langId = language;
             languages.Add(button);
         }
-        window.gameObject.SetActive(true);
+        // Left inactive: it wakes at its first opening, so the About texts (player id, level) are those of the login.
     }
 
     private static void ShopWindow(Transform manager) {
         var window = Window<ShopWindow>(manager);
         var tabs = (ShopTabManager) Read(window, "_tabManager");
         Tabs<ShopTab, ShopTab.ShopTabType>(tabs, "Type");
+        // The skins panel is the Skins tab's page; a skin's lock and selection images are its own children.
         var skins = ((Component) Read(window, "_skinsPanel")).transform;
+        skins.SetParent(tabs.SkinsPage.transform, false);
         foreach (var skin in Resources.LoadAll<PlayerSkinItem>("Databases/PlayerSkins"))
-            Set(Add(skin.name, skins, typeof(Image), typeof(SkinSettings)).GetComponent<SkinSettings>(), "_resource", skin);
+            Set(Add(skin.name, skins, typeof(SkinSettings)).GetComponent<SkinSettings>(), "_resource", skin);
         foreach (var back in Values<Back>()) {
             var settings = Add(back.ToString(), skins, typeof(Image), typeof(BackSettings)).GetComponent<BackSettings>();
             settings.backType = back;

@@ -59,7 +59,8 @@ public class TwitterAccountController : IAccountController
 
 	public void AuthenticateTwitter(Action callback)
 	{
-		callback.Invoke();
+		_authCallback = callback;
+		NPBinding.Twitter.Login(LogInCallback);
 	}
 
 	private void LogInCallback(TwitterSession session, string error)

@@ -97,6 +97,10 @@ namespace GameServer
         private const int ChatHistorySent = 15;
         private const int ChatMessageMax = 200;
         private const int AnswerMemorySeconds = 60;
+        public static readonly string[] ChatRoomNames = { "eu", "ru", "en" };
+
+        // How many of ChatRoomNames the server list names (--chat-rooms).
+        public int ListedChatRooms = ChatRoomNames.Length;
 
         public readonly List<ChatReport> ChatReports = new List<ChatReport>();
         private readonly List<ChatClient> _chatClients = new List<ChatClient>();
@@ -187,6 +191,7 @@ namespace GameServer
                     var report = new ChatReport { ReporterId = me.Id, UserId = Int(json, "userId"), Nick = Str(json, "nick"), Message = Str(json, "message") };
                     ChatReports.Add(report);
                     Console.WriteLine("GameServer: chat report by " + me.Id + " on " + report.UserId + " (" + report.Nick + "): " + report.Message);
+                    client.Send(ChatLine.FromSystem("Report on " + report.Nick + " received").ToJson());
                     break;
                 case "requestFriend":
                     var request = AddFriendRequest(me, Int(json, "targetId"), null);

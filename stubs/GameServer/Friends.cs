@@ -29,7 +29,8 @@ namespace GameServer
     {
         public const int MaxTagLength = 32;
 
-        // The name last sent in chat, for accounts that have not played yet.
+        // The name last played under, kept while offline; the name last sent in chat, for accounts that have not played yet.
+        public string LastName = "";
         public string ChatName = "";
 
         public string SocialName
@@ -38,8 +39,8 @@ namespace GameServer
             {
                 if (!string.IsNullOrEmpty(Nick))
                     return Nick;
-                if (Online != null && !string.IsNullOrEmpty(Online.Name))
-                    return Online.Name;
+                if (!string.IsNullOrEmpty(LastName))
+                    return LastName;
                 return string.IsNullOrEmpty(ChatName) ? "Player " + Id : ChatName;
             }
         }
@@ -105,8 +106,12 @@ namespace GameServer
                 request = FindFriendRequest(requesterId, answerer.Id);
             if (request == null || request.ToId != answerer.Id)
                 return;
+            // A busy answer keeps the request and tells the requester's chat.
             if (answer == AnswerBusy)
+            {
+                TellChat(request.FromId, answerer.SocialName + " is busy");
                 return;
+            }
 
             _friendRequests.Remove(request.Id);
             answerer.FriendRequestsFrom.Remove(request.FromId);

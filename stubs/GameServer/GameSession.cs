@@ -173,9 +173,15 @@ namespace GameServer
             account.LastSeen = DateTime.UtcNow;
 
             Send(Packets.AuthLoginResult(0, account.Id));
-            Send(Packets.MyPlayerInfo(account));
+            // Prices before coins: the shop items weigh the coins against the prices they hold when the coins change.
             Send(Packets.ShopInfo(Shop.Catalogue));
+            Send(Packets.MyPlayerInfo(account));
+            // A member's client knows its clan (the leader's invite button in the chat) only from ClanInfo.
+            if (account.ClanId > 0)
+                _world.SendClanInfo(account, account.ClanId);
             Send(Packets.GameAccountInfo(account));
+            // The client knows its friends (leaderboard colours, markers) only from FriendList.
+            _world.SendFriendList(account);
             Send(Packets.SendMessage(WelcomeText));
             JoinRoom(_world.FindRoom(desiredRoom, roomType));
         }

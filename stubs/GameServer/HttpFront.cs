@@ -1,4 +1,4 @@
-// Game-server stand-in: the HTTP side on 127.0.0.1: the server list at /serverlist.php (and later the chat WebSocket at /chat).
+// Game-server stand-in: the HTTP side on 127.0.0.1: the server list at /serverlist.php and the chat WebSocket at /chat.
 using System;
 using System.Linq;
 using System.Net;
@@ -151,7 +151,7 @@ namespace GameServer
                 {
                     ["uri"] = "ws://127.0.0.1:" + _httpPort + "/chat",
                     ["secureUri"] = "",
-                    ["rooms"] = "eu,ru,en"
+                    ["rooms"] = string.Join(",", World.ChatRoomNames.Take(_world.ListedChatRooms))
                 }
             }.ToJsonString();
         }

@@ -10,7 +10,7 @@ namespace GameServer
 {
     public static class Program
     {
-        private const string Usage = "usage: GameServer [--http <port>] [--tcp <port>] [--min-bundle <code>] [--login-protocol <n>] [--servers <count>]";
+        private const string Usage = "usage: GameServer [--http <port>] [--tcp <port>] [--min-bundle <code>] [--login-protocol <n>] [--servers <count>] [--chat-rooms <count>] [--board <size>] [--food <count>] [--level <n>]";
 
         public static int Main(string[] args)
         {
@@ -32,6 +32,10 @@ namespace GameServer
                     case "--min-bundle": minBundle = value; break;
                     case "--login-protocol": world.LoginProtocol = value; break;
                     case "--servers": world.ListedServers = value; break;
+                    case "--chat-rooms": world.ListedChatRooms = value; break;
+                    case "--board": Room.BoardSize = value; break;
+                    case "--food": Room.FoodTarget = value; break;
+                    case "--level": world.StartLevel = value; break;
                     default:
                         Console.Error.WriteLine(Usage);
                         return 2;

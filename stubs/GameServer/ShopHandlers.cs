@@ -198,6 +198,13 @@ namespace GameServer
             if (_world.GrantedOrders.Contains(orderId))
             {
                 Send(Packets.SyncInAppResult(sku, orderId, Shop.SyncOk));
+                // An owned purchase sent again after login (e.g. from a new install): the skins, the one
+                // non-consumable, come back to this account.
+                if (sku.EndsWith("unlimitedskins", StringComparison.Ordinal) && !account.SkinsUnlocked)
+                {
+                    account.SkinsUnlocked = true;
+                    Send(Packets.MyPlayerInfo(account));
+                }
                 return;
             }
             if (!Shop.GrantProduct(account, sku))

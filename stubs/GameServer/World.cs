@@ -126,8 +126,8 @@ namespace GameServer
 
     public partial class Room
     {
-        public const int BoardSize = 2000;
-        public const int FoodCount = 150;
+        // The board's side; set from the command line (a smaller board lets cells meet in a short run).
+        public static int BoardSize = 2000;
 
         public readonly int Id;
         public readonly GameServerInfo Server;
@@ -142,8 +142,6 @@ namespace GameServer
             Id = id;
             Server = server;
             Type = type;
-            for (var i = 0; i < FoodCount; i++)
-                AddFood();
         }
 
         public BattleObject Add(BattleObject obj)
@@ -185,6 +183,8 @@ namespace GameServer
         // What logins must carry, and how many servers the list names: both set from the command line.
         public int LoginProtocol = Protocol;
         public int ListedServers = int.MaxValue;
+        // The level new accounts start at (set from the command line; the clan button shows from level 5).
+        public int StartLevel = 1;
 
         public readonly object Sync = new object();
         public readonly List<GameServerInfo> Servers = new List<GameServerInfo>();
@@ -209,7 +209,8 @@ namespace GameServer
         {
             if (!AccountsByToken.TryGetValue(accessToken, out var account))
             {
-                account = new Account { Id = _nextPlayerId++, AccessToken = accessToken };
+                account = new Account { Id = _nextPlayerId++, AccessToken = accessToken, Level = StartLevel,
+                    Exp = StartLevel > 1 ? Room.LevelEnd(StartLevel - 1) : 0 };
                 AccountsByToken.Add(accessToken, account);
                 AccountsById.Add(account.Id, account);
             }
@@ -274,6 +275,9 @@ namespace GameServer
             new ShopGood { Type = GoodType.Smile, GoodId = 2, Price = 10, Amount = 5 },
             new ShopGood { Type = GoodType.Smile, GoodId = 3, Price = 15, Amount = 5 },
             new ShopGood { Type = GoodType.Smile, GoodId = 4, Price = 15, Amount = 5 },
+            new ShopGood { Type = GoodType.Smile, GoodId = 5, Price = 20, Amount = 5 },
+            new ShopGood { Type = GoodType.Smile, GoodId = 6, Price = 20, Amount = 5 },
+            new ShopGood { Type = GoodType.Smile, GoodId = 7, Price = 150, Amount = 5 },
             new ShopGood { Type = GoodType.Boost, GoodId = (int) BoostType.Mass, Price = 50, Amount = 50, Time = 600 },
             new ShopGood { Type = GoodType.Boost, GoodId = (int) BoostType.Union, Price = 50, Percent = 20, Time = 600 },
             new ShopGood { Type = GoodType.Boost, GoodId = (int) BoostType.ShowMass, Price = 30, Time = 600 },

@@ -33,6 +33,7 @@ public class ProtocolTests
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
+        InProcessOrder.DropNetworkManager();
         var manager = new GameObject("NetworkManager").AddComponent<NetworkManager>();
         var parsed = new List<Packet>();
         manager.AddPacketHook(p => parsed.Add(p));

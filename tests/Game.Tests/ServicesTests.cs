@@ -1,9 +1,32 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using MiriZa.SDK.Connectivity;
 using UnityEngine;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("InProcessOrder", "Game.Tests")]
+
+/// <summary>
+/// The game has one NetworkManager a process: AccountTests boots the whole game in the test process
+/// first; the protocol and shop tests, last, replace that manager with their own.
+/// </summary>
+public class InProcessOrder : ITestCollectionOrderer
+{
+    public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
+        collections.OrderBy(c => c.DisplayName.Contains("AccountTests") ? 0 : c.DisplayName.Contains("ProtocolTests") || c.DisplayName.Contains("ShopTests") ? 2 : 1)
+            .ThenBy(c => c.DisplayName);
+
+    /// <summary>Removes the live NetworkManager and its contracts, so that a test can make its own.</summary>
+    public static void DropNetworkManager()
+    {
+        if (NetworkManager.Instance != null)
+            UnityEngine.Object.DestroyImmediate(NetworkManager.Instance.gameObject);
+        App.Network.Dispose();
+    }
+}
 
 public class ServicesTests
 {

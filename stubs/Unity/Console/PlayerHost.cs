@@ -197,9 +197,29 @@ namespace UnityEngine
                 sb.Append(button.interactable ? " [button]" : " [button off]");
             }
 
+            // A control tinted away from its normal white (a field marked wrong) shows its tint.
+            var selectable = go.GetComponent<Selectable>();
+            if (selectable != null && selectable.colors.normalColor != Color.white)
+            {
+                var c = selectable.colors.normalColor;
+                sb.Append(" tint (").Append(Format(c.r)).Append(", ").Append(Format(c.g)).Append(", ").Append(Format(c.b)).Append(')');
+            }
+
+            // A partly filled image (a share, a progress ring) shows how full it is.
+            var image = go.GetComponent<Image>();
+            if (image != null && image.fillAmount < 1f)
+            {
+                sb.Append(" fill ").Append(Format(image.fillAmount));
+            }
+
             var renderer = go.GetComponent<Renderer>();
             if (renderer != null && renderer.enabled)
             {
+                // A sprite with a name (food, an ejected mass's smile) shows it.
+                if (renderer is SpriteRenderer sprite && sprite.sprite != null && !string.IsNullOrEmpty(sprite.sprite.name))
+                {
+                    sb.Append(" <").Append(sprite.sprite.name).Append('>');
+                }
                 var p = go.transform.position;
                 sb.Append(" @(").Append(Format(p.x)).Append(", ").Append(Format(p.y)).Append(')');
             }
@@ -239,8 +259,17 @@ namespace UnityEngine
             return v.ToString("0.##", CultureInfo.InvariantCulture);
         }
 
+        // click <path> [x y]: at the object's own place, or at screen point x y (a tap on the board).
         private static void Click(string path)
         {
+            Vector2? at = null;
+            var parts = path.Split(' ');
+            if (parts.Length >= 3 && float.TryParse(parts[parts.Length - 2], NumberStyles.Float, CultureInfo.InvariantCulture, out var x)
+                && float.TryParse(parts[parts.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out var y))
+            {
+                at = new Vector2(x, y);
+                path = string.Join(" ", parts.Take(parts.Length - 2));
+            }
             var go = Find(path, false);
             if (go == null)
             {
@@ -255,7 +284,7 @@ namespace UnityEngine
                 handled = true;
             }
 
-            var data = NewPointer(ScreenPosition(go));
+            var data = NewPointer(at ?? ScreenPosition(go));
             foreach (var handler in ComponentsOf(go).OfType<IPointerClickHandler>().ToList())
             {
                 handler.OnPointerClick(data);

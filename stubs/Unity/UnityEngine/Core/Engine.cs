@@ -134,10 +134,11 @@ namespace UnityEngine
 
         public static void Run(Func<bool> betweenFrames)
         {
-            const double frameSeconds = 1.0 / 60.0;
             while (!Application.quitRequested)
             {
                 if (!betweenFrames() || Application.quitRequested) break;
+                // The game's target frame rate where it sets one, else about 60.
+                double frameSeconds = 1.0 / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 60);
                 double start = Clock.Elapsed.TotalSeconds;
                 Frame();
                 double left = frameSeconds - (Clock.Elapsed.TotalSeconds - start);

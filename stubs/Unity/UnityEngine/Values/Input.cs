@@ -22,7 +22,8 @@ namespace UnityEngine
         private static readonly object _lock = new object();
         private static readonly HashSet<KeyCode> _pending = new HashSet<KeyCode>();
         private static HashSet<KeyCode> _down = new HashSet<KeyCode>();
-        private static Vector3 _mousePosition;
+        // A touch screen has no pointer resting off centre: the mouse starts at the screen's centre.
+        private static Vector3 _mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f);
 
         public static Vector3 mousePosition
         {
