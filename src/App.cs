@@ -202,10 +202,12 @@ public static class App {
         for (var i = 0; i < teams.teams.Length; i++)
             teams.teams[i] = Add("Team" + i, teams.transform, typeof(Image)).GetComponent<Image>();
         leaderboard.gameObject.SetActive(true);
+        // The window's Awake hides the panel until a room; woken here, its statics serve a disconnect before that.
+        leaderboard.GetComponentInChildren<LeaderboardPanel>(true).gameObject.SetActive(true);
 
         var controls = Hud<GameControlsWindow>(manager);
         var joystick = controls.GetComponentInChildren<Joystick>(true);
-        joystick.tag = "Joystick";
+        joystick.Back.tag = "Joystick";
         var split = controls.GetComponentInChildren<SplitButton>(true);
         split.tag = "SplitButton";
         split.gameObject.AddComponent<Image>();
@@ -294,7 +296,7 @@ public static class App {
             button.langId = language;
             languages.Add(button);
         }
-        // Left inactive: it wakes at its first opening, so the About texts (player id, level) are those of the login.
+        // Left inactive: it wakes at its first opening.
     }
 
     private static void ShopWindow(Transform manager) {
@@ -316,6 +318,7 @@ public static class App {
         foreach (var boost in Values<BoostType>()) Item<BoostShopItem>(tabs.BoostsPage, boost.ToString(), ("boostType", boost));
         foreach (var pack in Values<CoinsShopType>()) Item<CoinsShopItem>(tabs.CoinsPage, pack.ToString(), ("type", pack));
         Item<VideoShopItem>(tabs.CoinsPage, "Video");
+        // Awake from the load, so its items weigh the login's coins against their prices; it sleeps while closed.
         window.gameObject.SetActive(true);
     }
 
@@ -347,6 +350,8 @@ public static class App {
         var line = (ServerLine) Read(servers, "_serverLineTemplate");
         line.gameObject.AddComponent<Image>();
         Set(line, "_flagDatabase", flags);
+        line.SelectedColor = new Color(0f, 1f, 0f);
+        line.DefaultColor = Color.white;
         servers.gameObject.SetActive(true);
         start.gameObject.SetActive(true);
 

@@ -378,7 +378,8 @@ namespace GameServer
             var place = world.RankClans(ClanRatingsType.TOTAL).IndexOf(clan) + 1;
             w.C(1).D(clan.LeaderId).U(clan.Tag).U(clan.Name).U(clan.Description);
             w.C((int) Math.Min(100, 1 + total / 10000)).D(place).D(0).D(0).D(0);
-            w.Q(total).Q(world.ClanScore(clan, ClanRatingsType.WEEKLY)).Q(world.ClanScore(clan, ClanRatingsType.MONTHLY)).Q(total);
+            // Power in thousandths of exp: the clan page shows power / 1000 in K, so a clan of 24965 exp reads "24.96K".
+            w.Q(total * 1000).Q(world.ClanScore(clan, ClanRatingsType.WEEKLY)).Q(world.ClanScore(clan, ClanRatingsType.MONTHLY)).Q(total);
             w.Q(clan.Created).Q(clan.DissolveAt).C(Clan.MembersLimit);
             var members = clan.Members.Select(world.FindAccount).Where(m => m != null).ToList();
             w.C(members.Count);

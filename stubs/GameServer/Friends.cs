@@ -105,7 +105,12 @@ namespace GameServer
             else
                 request = FindFriendRequest(requesterId, answerer.Id);
             if (request == null || request.ToId != answerer.Id)
+            {
+                // A clan invite that comes while a request is open is answered busy with this packet too.
+                if (answer == AnswerBusy && requestId < 0 && _clanInvites.Any(i => i.TargetId == answerer.Id && i.InviterId == requesterId))
+                    TellChat(requesterId, answerer.SocialName + " is busy");
                 return;
+            }
             // A busy answer keeps the request and tells the requester's chat.
             if (answer == AnswerBusy)
             {

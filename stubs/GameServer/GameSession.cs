@@ -14,19 +14,21 @@ namespace GameServer
         private readonly TcpClient _client;
         private readonly NetworkStream _stream;
         private readonly World _world;
+        private readonly GameServerInfo _server;
         private readonly object _sendLock = new object();
         private readonly Dictionary<int, Action<WireReader>> _handlers;
         private readonly int _keyInt = Random.Shared.Next();
         private Player _player;
         private volatile bool _closed;
 
-        public GameSession(TcpClient client, World world)
+        public GameSession(TcpClient client, World world, GameServerInfo server)
         {
             _client = client;
             _client.NoDelay = true;
             _client.SendTimeout = 5000;
             _stream = client.GetStream();
             _world = world;
+            _server = server;
             // Handlers run under World.Sync. Later groups (battle, shop, friends, clans) register here the same way.
             _handlers = new Dictionary<int, Action<WireReader>>
             {
@@ -183,7 +185,7 @@ namespace GameServer
             // The client knows its friends (leaderboard colours, markers) only from FriendList.
             _world.SendFriendList(account);
             Send(Packets.SendMessage(WelcomeText));
-            JoinRoom(_world.FindRoom(desiredRoom, roomType));
+            JoinRoom(_world.FindRoom(_server, desiredRoom, roomType));
         }
 
         private void JoinRoom(Room room)

@@ -12,15 +12,13 @@ namespace GameServer
     {
         private readonly World _world;
         private readonly int _httpPort;
-        private readonly int _tcpPort;
         private readonly int _minBundle;
         private readonly HttpListener _listener = new HttpListener();
 
-        public HttpFront(World world, int httpPort, int tcpPort, int minBundle)
+        public HttpFront(World world, int httpPort, int minBundle)
         {
             _world = world;
             _httpPort = httpPort;
-            _tcpPort = tcpPort;
             _minBundle = minBundle;
             _listener.Prefixes.Add("http://127.0.0.1:" + httpPort + "/");
         }
@@ -133,7 +131,7 @@ namespace GameServer
                         ["ws"] = null,
                         ["wss"] = null,
                         ["https"] = "http://127.0.0.1:" + _httpPort,
-                        ["port"] = _tcpPort,
+                        ["port"] = server.Port,
                         ["online"] = online,
                         ["time"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
                         ["rooms"] = rooms

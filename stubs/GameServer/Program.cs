@@ -1,5 +1,6 @@
 // Game-server stand-in: the command line, the listeners on 127.0.0.1 and the wait until SIGTERM or Ctrl+C.
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
@@ -44,11 +45,18 @@ namespace GameServer
             }
 
             world.StartBattle();
-            var tcp = new TcpListener(IPAddress.Loopback, tcpPort);
-            var http = new HttpFront(world, httpPort, tcpPort, minBundle);
+            // One listener per server, on consecutive ports from --tcp: a session plays on the server it reached.
+            var listeners = new List<(TcpListener, GameServerInfo)>();
+            foreach (var server in world.Servers)
+            {
+                server.Port = tcpPort + listeners.Count;
+                listeners.Add((new TcpListener(IPAddress.Loopback, server.Port), server));
+            }
+            var http = new HttpFront(world, httpPort, minBundle);
             try
             {
-                tcp.Start();
+                foreach (var (tcp, _) in listeners)
+                    tcp.Start();
                 http.Start();
             }
             catch (Exception e) when (e is SocketException || e is HttpListenerException)
@@ -60,17 +68,19 @@ namespace GameServer
             var stop = new CancellationTokenSource();
             using var term = PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => { c.Cancel = true; stop.Cancel(); });
             using var interrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, c => { c.Cancel = true; stop.Cancel(); });
-            Task.Run(() => AcceptLoop(tcp, world, stop.Token));
+            foreach (var (tcp, server) in listeners)
+                Task.Run(() => AcceptLoop(tcp, world, server, stop.Token));
 
-            Console.WriteLine("GameServer: http 127.0.0.1:" + httpPort + " tcp 127.0.0.1:" + tcpPort);
+            Console.WriteLine("GameServer: http 127.0.0.1:" + httpPort + " tcp 127.0.0.1:" + tcpPort + "-" + (tcpPort + listeners.Count - 1));
             stop.Token.WaitHandle.WaitOne();
-            tcp.Stop();
+            foreach (var (tcp, _) in listeners)
+                tcp.Stop();
             http.Stop();
             Console.WriteLine("GameServer: stopped");
             return 0;
         }
 
-        private static async Task AcceptLoop(TcpListener tcp, World world, CancellationToken stop)
+        private static async Task AcceptLoop(TcpListener tcp, World world, GameServerInfo server, CancellationToken stop)
         {
             while (!stop.IsCancellationRequested)
             {
@@ -83,7 +93,7 @@ namespace GameServer
                 {
                     return;
                 }
-                var session = new GameSession(client, world);
+                var session = new GameSession(client, world, server);
                 new Thread(session.Run) { IsBackground = true, Name = "GameSession" }.Start();
             }
         }

@@ -122,6 +122,7 @@ namespace GameServer
     {
         public int Id;
         public string Cluster;
+        public int Port;
     }
 
     public partial class Room
@@ -217,12 +218,13 @@ namespace GameServer
             return account;
         }
 
-        // The desired room when it exists, else the first room of the type, else the first room.
-        public Room FindRoom(int desiredRoom, RoomType type)
+        // Of the server's rooms: the desired room when it exists, else the first room of the type, else the first room.
+        public Room FindRoom(GameServerInfo server, int desiredRoom, RoomType type)
         {
-            return Rooms.FirstOrDefault(r => r.Id == desiredRoom)
-                ?? Rooms.FirstOrDefault(r => r.Type == type)
-                ?? Rooms[0];
+            var rooms = Rooms.Where(r => r.Server == server).ToList();
+            return rooms.FirstOrDefault(r => r.Id == desiredRoom)
+                ?? rooms.FirstOrDefault(r => r.Type == type)
+                ?? rooms[0];
         }
 
         public void Join(Player player, Room room)

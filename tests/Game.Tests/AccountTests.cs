@@ -57,8 +57,9 @@ public class AccountTests
         var id = Regex.Match(first, "Player ID: (\\d+)").Groups[1].Value;
 
         // Same levels: keeping this account is not offered; while the popup asks, the progress panel stays.
+        // The switch reconnects, which closes the settings; reopened, they show the linked row.
         var output = Play(run, "b", Tab + "click SettingsVKAccountUI/linkButton\nwait 1\nshow AccountPage\nshow AccountMergePopupWindow\n" +
-                                      "click AccountMergePopupWindow/acceptRemoteButton\nwait 3\nshow SettingsVKAccountUI\nquit\n", vk);
+                                      "click AccountMergePopupWindow/acceptRemoteButton\n" + Tab + "show SettingsVKAccountUI\nquit\n", vk);
         Assert.Matches("panelProccess\\s+progressText \"Linking your VK account...\"", After(output, "show AccountPage"));
         Assert.Matches("AccountMergePopupWindow\\s+acceptRemoteButton \\[button\\]\\s+cancelButton", output);
         Assert.Contains("acceptRemoteButtonText \"Use the linked account (level 1)\"", output);
@@ -208,7 +209,8 @@ public class AccountTests
 
     static void AccountInfo() => _socket.Receive(Packets.GameAccountInfo(new Account()));
 
-    static T Window<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsOfType<T>()[0];
+    // Closed windows sleep, so they are looked for among the canvas's inactive children too.
+    static T Window<T>() where T : Component => GameObject.Find("Canvas").GetComponentsInChildren<T>(true)[0];
 
     static bool Opened(Component popup) => popup.GetComponent<UI.Core.UICanvas>().Contract.State.Value == UI.Core.CanvasStage.Opened;
 

@@ -206,7 +206,7 @@ public class BattleTests : IClassFixture<BattleTests.Run>
     public void TheBackKeyClosesAWindowInBattleAndQuitsWhileSpectating()
     {
         Assert.Contains("menuButton", Shown(_run.Ann, "show ButtonsWindow", 1));
-        Assert.Equal("show CommonPopupWindow", Shown(_run.Ann, "show CommonPopupWindow", 1));
+        Assert.Equal("show CommonPopupWindow\nerror: CommonPopupWindow is not active", Shown(_run.Ann, "show CommonPopupWindow", 1));
         Assert.Contains("menuButton", Shown(_run.Ann, "show ButtonsWindow", 2));
         Assert.Contains("menuButton", Shown(_run.Ann, "show ButtonsWindow", 3));
         Assert.DoesNotContain("> show title", _run.Ann);

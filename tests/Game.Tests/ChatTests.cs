@@ -66,19 +66,27 @@ public class ChatTests
     }
 
     [Fact]
-    public void AClanLeaderInvitesAndASecondRequestWhileThePopupAsksIsAnsweredBusy()
+    public void AClanInviteWhileAFriendRequestAsksIsAnsweredBusyAndAMembersInviteButtonIsOff()
     {
         using var run = new GameRun("--level 5");
-        var o = Run(run, "wait 4\nclick chatButton\nwait 2\ntype messageInput Hi all\nwait 9\nshow PlayerRequestPopupWindow\nclick acceptButton\nwait 2\nclick clanButton\nwait 1\nshow members\nquit\n",
-                         "wait 4\nclick clanButton\nwait 1\ncall ClanPage ShowCreateForm\ntype InputName Chatters\ntype InputTag CHT\ncall ClanPage CreateClan\nwait 1\ncall ClanWindow Close\n" +
-                         "click chatButton\nwait 3\nclick chatEntryTemplate(Clone)\nclick addFriendButton\nwait 0.5\nclick chatEntryTemplate(Clone)\nclick inviteToClanButton\n" +
-                         "wait 2\nclick FriendRequestPopupWindow/okButton\nwait 6\nshow chatRoot\nquit\n");
+        // The newest line is on top: Bob's second invite and his last click reach Ann's newest message.
+        var o = Run(run, "wait 4\nclick chatButton\nwait 2\ntype messageInput Hi all\nwait 9\nshow PlayerRequestPopupWindow\nclick acceptButton\nwait 1\n" +
+                         "type messageInput Hi again\nwait 8\nshow PlayerRequestPopupWindow\nclick acceptButton\nwait 2\ntype messageInput In\nwait 3\n" +
+                         "click clanButton\nwait 1\nshow members\nquit\n",
+                         "wait 4\nclick clanButton\nwait 1\ncall ClanPage ShowCreateForm\ntype InputName Chatters\ntype InputTag CHT\ncall ClanPage CreateClan\nwait 1\n" +
+                         "call ClanWindow Close\nclick chatButton\nwait 3\nclick chatEntryTemplate(Clone)\nclick addFriendButton\nwait 0.5\n" +
+                         "click FriendRequestPopupWindow/okButton\nwait 1\nclick chatEntryTemplate(Clone)\nclick inviteToClanButton\nwait 11\n" +
+                         "click chatEntryTemplate(Clone)\nclick inviteToClanButton\nwait 7\nclick chatEntryTemplate(Clone)\nshow inviteToClanButton\n" +
+                         "click inviteToClanButton\nwait 2\nshow chatRoot\nquit\n");
         var a = Id(o[0]);
+        Assert.Contains("text \"wants to be your friend\"", o[0]);
         Assert.Contains("text \"invites you to join a clan\"", o[0]);
         Assert.Contains("members \"2/30\"", o[0]);
-        Assert.Contains("messageText \"Invitation for clan membership sent\"", o[1]);
-        Assert.Contains($"messageText \"Player {a} is busy\"", o[1]);
-        Assert.Contains($"messageText \"Player {a} accepted your clan invitation\"", o[1]);
+        var chat = o[1].Substring(o[1].LastIndexOf("> show chatRoot"));
+        Assert.Contains($"messageText \"Player {a} is busy\"", chat);
+        Assert.Contains($"messageText \"Player {a} accepted your clan invitation\"", chat);
+        Assert.Contains("inviteToClanButton [button off]", o[1]);
+        Assert.Equal(2, Regex.Matches(chat, "Invitation for clan membership sent").Count);
     }
 
     [Fact]

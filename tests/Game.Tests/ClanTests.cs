@@ -53,6 +53,8 @@ public class ClanTests
         var again = Shows(run.Play("p1", Open + "show ClanWindow\nquit\n"));
         Assert.Contains("clanShortName \"WLF\"", again[0]);
         Assert.Contains("clanLongName \"Wolves\"", again[0]);
+        // The power of 24965 exp (level 5), in K as the ratings tab's total.
+        Assert.Contains("rating \"24.96K\"", again[0]);
         Assert.DoesNotContain("CreateClanPage", again[0]);
     }
 

@@ -12,7 +12,7 @@ using System.Net.Sockets;
 public sealed class GameRun : IDisposable
 {
     public readonly int HttpPort = FreePort();
-    public readonly int TcpPort = FreePort();
+    public readonly int TcpPort = FreePort(true);
     private readonly string _serverArgs;
     private Process _server;
     private readonly List<Process> _players = new List<Process>();
@@ -101,13 +101,32 @@ public sealed class GameRun : IDisposable
         return Process.Start(info);
     }
 
-    private static int FreePort()
+    // A free port; with next, one whose next port is free too (the stand-in's second server listens there).
+    private static int FreePort(bool next = false)
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
+        while (true)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            try
+            {
+                if (next)
+                {
+                    var second = new TcpListener(IPAddress.Loopback, port + 1);
+                    second.Start();
+                    second.Stop();
+                }
+                return port;
+            }
+            catch (SocketException)
+            {
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 
     public void Dispose()

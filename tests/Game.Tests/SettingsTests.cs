@@ -74,7 +74,7 @@ public class SettingsTests
         Assert.InRange(Fps(shown[0]), 1, 31);
         Assert.InRange(Fps(shown[1]), 1, 31);
         Assert.InRange(Fps(shown[2]), 36, 70);
-        Assert.DoesNotContain("FpsWindow", shown[3]);
+        Assert.DoesNotContain("fps \"FPS", shown[3]);
     }
 
     [Fact]
@@ -95,7 +95,9 @@ public class SettingsTests
     {
         using var run = new GameRun();
         run.Prefs("p", Done);
-        var output = run.Play("p", Open + "click settingsTabManager/TabsRoot/About\nshow AboutPage\n" +
+        // Opened first before the login ends: the texts are those of the login at the next opening.
+        var output = run.Play("p", "call GameStartPanel SettingsClick\nwait 0.5\ncall SettingsWindow Close\n" + Open +
+                                   "click settingsTabManager/TabsRoot/About\nshow AboutPage\n" +
                                    "click settingsTabManager/TabsRoot/Account\nshow accountLevel\nquit\n");
         var id = Regex.Match(output, "Player ID: (\\d+)").Groups[1].Value;
         Assert.StartsWith($"AboutPage\n  deviceId \"{id}\"\n  appVersion \"App version: 2.1.1\"\n", Printed(output, "show AboutPage")[0]);

@@ -102,7 +102,7 @@ public class ShopTests
         using var run = new GameRun();
         run.Prefs("p", Done);
         Assert.Contains("Space\n  backSelectFrame", run.Play("p", Open + "click skinsPanel/Space\nshow skinsPanel/Space\nquit\n"));
-        Assert.Contains("Space\n      backSelectFrame", run.Play("p", "wait 1\nshow SkinsPage\nquit\n"));
+        Assert.Contains("Space\n  backSelectFrame", run.Play("p", Open + "show skinsPanel/Space\nquit\n"));
     }
 
     [Fact]

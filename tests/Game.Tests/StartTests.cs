@@ -1,4 +1,8 @@
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -35,6 +39,16 @@ public class StartTests
         Assert.Contains("Label \"Connect\"", output);
         Assert.Equal(2, Count(output, "Player ID:"));
         Assert.EndsWith("Label \"Play\"", output.Substring(0, output.LastIndexOf("> quit")).TrimEnd());
+    }
+
+    [Fact]
+    public void TheChosenServersRoomIsJoinedAndItsLineMarked()
+    {
+        using var run = new GameRun();
+        run.Prefs("p", "{\"ints\":{\"TutorialComplete\":1,\"DesiredCluster\":3}}");
+        var output = run.Play("p", "wait 4\nshow serverListRoot\ncall serverLineTemplate(Clone) get_color\nquit\n");
+        Assert.Contains("serverListRoot\n  serverLineTemplate(Clone)\n    Flag\n    text \"Server 2, room 1: ", output);
+        Assert.Contains("\nRGBA(0.000, 1.000, 0.000, 1.000)", output);
     }
 
     [Fact]
@@ -89,5 +103,30 @@ public class StartTests
             run.Prefs("p", Done);
             Assert.Contains("title \"All servers offline, please try later\"", run.Play("p", "wait 3\nshow title\nquit\n"));
         }
+    }
+
+    [Fact]
+    public void AGameServerThatCannotBeReachedBeforeTheFirstRoomIsRetriedWithoutAnError()
+    {
+        using var run = new GameRun();
+        run.Prefs("p", Done);
+        // The list stays served here; the game servers it names are gone.
+        var list = Encoding.UTF8.GetBytes(new HttpClient().GetStringAsync(run.ServerListUrl + "?bundleCode=19").Result);
+        run.StopServer();
+        using var http = new HttpListener();
+        http.Prefixes.Add($"http://127.0.0.1:{run.HttpPort}/");
+        http.Start();
+        Task.Run(() =>
+        {
+            for (var context = http.GetContext(); ; context = http.GetContext())
+            {
+                context.Response.OutputStream.Write(list);
+                context.Response.Close();
+            }
+        });
+        // Tried at once, then every 10 s: each failed try is told to the game.
+        var output = run.Play("p", "wait 16\nquit\n");
+        Assert.InRange(Count(output, "GameBoard::OnDisconnect() clearing"), 2, 3);
+        Assert.DoesNotContain("NullReferenceException", output);
     }
 }

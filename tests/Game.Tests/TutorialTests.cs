@@ -16,7 +16,7 @@ public class TutorialTests : IClassFixture<TutorialTests.Runs>, System.IDisposab
     // Welcome, the joystick, eating to 100 (the food rings the cell: a square round it), the shot mass
     // (it lands 28-37 to the right: across and up and down), then the split-virus panel's OK.
     const string ToVirusSplit = "wait 2\nshow TutorialFadePanel\ncall TutorialFadePanel OnWelcomeNextButton\nwait 0.5\n" + Steps +
-        "drag joystick 100 0\nwait 0.5\n" + Steps + "wait 2.5\n" + Steps + "call TutorialFadePanel OnEatStartButton\nwait 1.5\n" +
+        "call TutorialFinger get_position\ndrag joystick 100 0\nwait 0.5\n" + Steps + "wait 2.5\n" + Steps + "call TutorialFadePanel OnEatStartButton\nwait 1.5\n" +
         "drag joystick 100 0\nwait 1.2\ndrag joystick 0 100\nwait 1.2\ndrag joystick -100 0\nwait 2.4\ndrag joystick 0 -100\nwait 2.4\n" +
         "drag joystick 100 0\nwait 2.4\ndrag joystick 0 100\nwait 1.2\n" + Steps + "call TutorialFadePanel OnMassPanelOKButton\nwait 4.2\n" +
         "drag joystick 100 0\nwait 2.13\ndrag joystick 0 100\nwait 1.33\ndrag joystick 0 -100\nwait 2.5\n" + Steps +
@@ -81,6 +81,8 @@ public class TutorialTests : IClassFixture<TutorialTests.Runs>, System.IDisposab
         var output = _runs.Finished;
         Assert.Equal("welcomePanel joystickPanel+ - eatPanel massPanel virusSplitPanel virusSplitWindowSwitch+ - virusSplitWindowEat " +
                      "playerSplitPanel playerSplitWindowSwitch+ finishPanel+ -", Shown(output));
+        // The finger points up at the stick, 150 from the left.
+        Assert.Contains("> call TutorialFinger get_position\n(150.00, ", output);
         Assert.Contains("> show PlayButton\nPlayButton [button]", output);
         Assert.Equal(1, Count(output, "Player ID:"));
         Assert.Contains("error: GameStartPanel is not active", output);
@@ -98,7 +100,7 @@ public class TutorialTests : IClassFixture<TutorialTests.Runs>, System.IDisposab
         Assert.Contains("tutorialSkipButton [button]", output);
         Assert.Equal(1, Count(output, "Player ID:"));
         // The controls stay closed in the menu once the tutorial is done.
-        Assert.Contains("> show GameControlsWindow\n> call", output);
+        Assert.Contains("> show GameControlsWindow\nerror: GameControlsWindow is not active\n> call", output);
         Assert.DoesNotContain("Exception", output);
         // Feed, then split (the button switches back to it).
         var shows = output.Split("> show PoolsManager");

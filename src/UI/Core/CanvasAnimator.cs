@@ -1,3 +1,4 @@
+using System.Collections;
 using DG.Tweening;
 using Red;
 using UI.Core.ClientModels;
@@ -9,12 +10,15 @@ namespace UI.Core
     /// <summary>
     /// Default window animator: fades the window's CanvasGroup in and out and moves the shared
     /// stage through Opening to Opened and Closing to Closed. A forced change is immediate.
+    /// Like the chat and request animators, it deactivates the window once closed and activates it
+    /// on open, so the window's OnEnable runs at every opening.
     /// </summary>
     public class CanvasAnimator : MonoBehaviour
     {
         [SerializeField] private float _duration = 0.2f;
         [Tooltip("Dim the screen under the window and count it as an open window (back key)")]
         [SerializeField] private bool _requestShadow = true;
+        [SerializeField] private bool _disableContentOnClose = true;
 
         private CanvasGroup _canvasGroup;
         private CUICanvas _canvas;
@@ -31,6 +35,20 @@ namespace UI.Core
             _canvas.Open.Subscribe(Open);
             _canvas.Close.Subscribe(Close);
             _canvas.Close.Execute(true);
+            // Subscribed after the first close, so every component of the window wakes with it.
+            _canvas.OnClosed.Subscribe(_ =>
+            {
+                if (_disableContentOnClose)
+                    gameObject.SetActive(false);
+            });
+        }
+
+        // A window closed from the start sleeps from its next frame, once every component on it has started.
+        private IEnumerator Start()
+        {
+            yield return null;
+            if (_disableContentOnClose && _canvas.State.Value == CanvasStage.Closed)
+                gameObject.SetActive(false);
         }
 
         private void Open(bool force)
@@ -38,6 +56,9 @@ namespace UI.Core
             var stage = _canvas.State.Value;
             if (!force && (stage == CanvasStage.Opening || stage == CanvasStage.Opened))
                 return;
+
+            if (!gameObject.activeSelf)
+                gameObject.SetActive(true);
 
             // A running close must not mark the window Closed after this open.
             KillTween();

@@ -55,8 +55,9 @@ namespace UI.Core
                 throw new InvalidOperationException("UIManager: no presenter for " + typeof(T).Name);
 
             // A window object that never was active has not run Awake, so its presenter has not
-            // bound yet.
-            if (!presenter.gameObject.activeSelf)
+            // bound yet. A woken window that sleeps while closed wakes when it opens.
+            var canvas = presenter.GetComponent<UICanvas>();
+            if (!presenter.gameObject.activeSelf && (canvas == null || canvas.Contract == null))
                 presenter.gameObject.SetActive(true);
 
             var window = presenter.GetOrCreate<T>();

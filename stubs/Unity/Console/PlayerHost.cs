@@ -194,7 +194,7 @@ namespace UnityEngine
             var button = go.GetComponent<Button>();
             if (button != null)
             {
-                sb.Append(button.interactable ? " [button]" : " [button off]");
+                sb.Append(button.interactable && button.enabled ? " [button]" : " [button off]");
             }
 
             // A control tinted away from its normal white (a field marked wrong) shows its tint.
@@ -278,7 +278,7 @@ namespace UnityEngine
 
             var handled = false;
             var button = go.GetComponent<Button>();
-            if (button != null && button.interactable)
+            if (button != null && button.interactable && button.enabled)
             {
                 button.onClick.Invoke();
                 handled = true;
