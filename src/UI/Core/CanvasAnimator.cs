@@ -36,17 +36,18 @@ namespace UI.Core
             _canvas.Close.Subscribe(Close);
             _canvas.Close.Execute(true);
             // Subscribed after the first close, so every component of the window wakes with it.
-            _canvas.OnClosed.Subscribe(_ =>
-            {
-                if (_disableContentOnClose)
-                    gameObject.SetActive(false);
-            });
+            _canvas.OnClosed.Subscribe(_ => SleepIfClosed());
         }
 
         // A window closed from the start sleeps from its next frame, once every component on it has started.
         private IEnumerator Start()
         {
             yield return null;
+            SleepIfClosed();
+        }
+
+        private void SleepIfClosed()
+        {
             if (_disableContentOnClose && _canvas.State.Value == CanvasStage.Closed)
                 gameObject.SetActive(false);
         }

@@ -56,8 +56,7 @@ namespace UI.Core
 
             // A window object that never was active has not run Awake, so its presenter has not
             // bound yet. A woken window that sleeps while closed wakes when it opens.
-            var canvas = presenter.GetComponent<UICanvas>();
-            if (!presenter.gameObject.activeSelf && (canvas == null || canvas.Contract == null))
+            if (presenter.GetComponent<UICanvas>().Contract == null)
                 presenter.gameObject.SetActive(true);
 
             var window = presenter.GetOrCreate<T>();
