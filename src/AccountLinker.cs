@@ -167,8 +167,7 @@ public class AccountLinker
 			}
 			else
 			{
-				// On failure the hooks stay registered, so a later GameAccountInfo or
-				// LinkAccountResult can still reach this handler.
+				Clear();
 				FailHandler();
 			}
 		}

@@ -90,7 +90,10 @@ public abstract class INetworkSocket : System.IDisposable
         DisconnectInUnityThread = true;
         // Queued packets are dropped so nothing from a failed connection is processed after the
         // error.
-        _inboundPackets.Clear();
+        lock (_inboundPackets)
+        {
+            _inboundPackets.Clear();
+        }
     }
     
     private void CheckConnectionStageTimeout()

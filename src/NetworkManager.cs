@@ -158,7 +158,7 @@ public class NetworkManager : MonoBehaviour
 		// reason is mapped to what subscribers are told.
 		if (socketState != NetState.ServerConnecting)
 		{
-			switch (_socket.DisconnectReason)
+			switch (currentSocket.DisconnectReason)
 			{
 				case NetDisconnectReason.SocketError:
 					this._disconnectedCommand.Execute(DisconnectReason.Disconnect);
@@ -185,9 +185,8 @@ public class NetworkManager : MonoBehaviour
 			this._disconnectedCommand.Execute(DisconnectReason.NoNetworkConnection);
 			ExEvent.NetworkEvents.Disconnected.Call(DisconnectReason.NoNetworkConnection);
 		}
-		// This disposes the current _socket, which may be a newer socket than currentSocket if a
-		// reconnect happened.
-		this._socket?.Dispose();
+		// Disposes the socket that closed; a newer socket from a reconnect stays live.
+		currentSocket.Dispose();
 		if (currentSocket == this._socket)
 		{
 			this._socket = null;

@@ -17,8 +17,8 @@ public class NetworkTcpSocket : INetworkSocket
 	{
 		State.Value = NetState.ServerConnecting;
 		// A host name takes priority over the raw IP.
-		ConnectAddress = cse.host ?? cse.ip.ToString();
-		ConnectPort = cse.port;
+		ConnectAddress = cse?.host ?? cse?.ip?.ToString();
+		ConnectPort = cse?.port ?? 0;
 		Log.Info(Logger, "Starting TCP connection to Login Server " + ConnectAddress + "[" + ConnectPort + "]");
 		ConnectImpl(ConnectAddress, ConnectPort);
 	}
@@ -257,9 +257,9 @@ public class NetworkTcpSocket : INetworkSocket
 		{
 			Log.Info(Logger, "NetworkTcpSocket::Close() : Calling socket disconnect");
 			this._socket.Disconnect(false);
-			this._socket.Close();
-			this._socket = null;
 		}
+		this._socket.Close();
+		this._socket = null;
 		disconnectReason = reason;
 		this.SocketError("Disconnect from server");
 	}

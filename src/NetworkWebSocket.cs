@@ -19,7 +19,7 @@ public class NetworkWebSocket : INetworkSocket
 
         // Only the secure address is used; if it is null the socket is never created and an error
         // is reported.
-        if (cse.webSocketSecure == null)
+        if (cse?.webSocketSecure == null)
         {
             Log.Error(Logger, "Server wss address is null : " + cse);
             SocketError("Ws Address is null");
@@ -31,11 +31,11 @@ public class NetworkWebSocket : INetworkSocket
     }
 
     /// <summary>
-    /// Each call makes a new socket and replaces _socket; events from any older socket are ignored
-    /// or detached by the identity checks in the handlers.
+    /// Each call detaches and closes the current socket, then makes a new one in its place.
     /// </summary>
     private void ConnectImpl(string url)
     {
+        DetachCurrentSocket(_socket);
         _socket = new WebSocket(new Uri(url));
         _socket.OnBinary += OnMessageReceived;
         _socket.OnOpen += OnOpenSocket;
@@ -46,8 +46,7 @@ public class NetworkWebSocket : INetworkSocket
 
     private void DetachCurrentSocket(WebSocket webSocket)
     {
-        // A socket that is not open is left alone and keeps its handlers.
-        if (webSocket == null || !webSocket.IsOpen)
+        if (webSocket == null)
             return;
 
         webSocket.OnBinary -= OnMessageReceived;
@@ -91,11 +90,13 @@ public class NetworkWebSocket : INetworkSocket
     private void OnErrorDesc(WebSocket webSocket, string errorMessage)
     {
         Log.Error(Logger, "Network Error: " + errorMessage);
-        SocketError("Disconnect from server");
-        // Closes _socket rather than the socket that reported the error; if _socket is already
-        // null this throws.
-        _socket.Close();
-        _socket = null;
+        // Only an error of the current socket is a disconnect; the socket that failed is closed.
+        if (_socket == webSocket)
+        {
+            SocketError("Disconnect from server");
+            _socket = null;
+        }
+        webSocket.Close();
     }
 
     private void OnMessageReceived(WebSocket webSocket, byte[] rec)

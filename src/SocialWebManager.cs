@@ -145,14 +145,17 @@ public class SocialWebManager : EventBehaviour
             if (json["deviceId"] == null)
             {
                 Debug.LogError("Error parsing deviceId: " + www.text);
-                yield break;
             }
-            SettingsManager.userAccessToken = (string)json["deviceId"];
-            isReady = true;
-            LoadingPopup.Hide();
-            ExEvent.SocialEvents.SocialFinishedAuth.Call();
+            else
+            {
+                SettingsManager.userAccessToken = (string)json["deviceId"];
+                isReady = true;
+            }
         }
         else Debug.LogError("Error getting deviceId: " + www.error);
+        // A failed auth goes on without the social account, so the start does not wait forever.
+        LoadingPopup.Hide();
+        ExEvent.SocialEvents.SocialFinishedAuth.Call();
     }
 	
 	private IEnumerator PostToWall()
@@ -165,9 +168,12 @@ public class SocialWebManager : EventBehaviour
         
         yield return www;
 
-        var json = JSON.Parse(www.text);
-        
-        PostVKWall((string)json["photo"], (string)json["server"], (string)json["hash"], "Сможешь лучше? Попробуй!", GameBoard.PlayerId);
+        if (string.IsNullOrEmpty(www.error))
+        {
+            var json = JSON.Parse(www.text);
+
+            PostVKWall((string)json["photo"], (string)json["server"], (string)json["hash"], "Сможешь лучше? Попробуй!", GameBoard.PlayerId);
+        }
         _screenShotTexture = null;
     }
 
@@ -183,6 +189,7 @@ public class SocialWebManager : EventBehaviour
             ScoreShareCamera.Render();
             ScoreShareCamera.enabled = false;
             RenderTexture.active = _renderTexture;
+            if (_screenShotTexture != null) Destroy(_screenShotTexture);
             _screenShotTexture = new Texture2D(Width, Height, TextureFormat.RGB24, false);
             _screenShotTexture.ReadPixels(new Rect(0, 0, Width, Height), 0, 0);
             _screenShotTexture.Apply();

@@ -135,7 +135,7 @@ public class VKUnityPluginIOS : MonoBehaviour, VKUnityPlugin {
     }
 
     private IEnumerator WWWCall(string url, Action<string> callback, Action<string> errorCallback) {
-        var www = new WWW(url);
+        using var www = new WWW(url);
         yield return www;
         if (!string.IsNullOrEmpty(www.error))
             errorCallback(www.error);

@@ -19,11 +19,12 @@ public class WWWHelper : MonoBehaviour {
     }
 
     private IEnumerator WWWCall(string url) {
-        var www = new WWW(url);
+        using var www = new WWW(url);
         yield return www;
         // A non-empty error string means failure, and then only the error callback runs, never
         // both.
         if (!string.IsNullOrEmpty(www.error)) errorCallback(www.error);
         else callback(www.text);
+        Destroy(gameObject);
     }
 }

@@ -189,6 +189,7 @@ namespace Network
 
         public void PostProcess(ClusterConfig cluster)
         {
+            this.cluster = cluster.cluster;
             for (int i = 0; i < rooms.Count; i++)
             {
                 var room = rooms[i];

@@ -317,5 +317,11 @@ public class AccountTests
         Answer(LinkResult.Error);
         Frames(() => link.Result != null);
         Assert.Equal("cancelled", link.Result);
+
+        // The refused link is over: a disconnect after it cancels nothing more.
+        link.Result = null;
+        _socket.Close(NetDisconnectReason.SocketError);
+        Frames(() => link.Result != null, 0.5);
+        Assert.Null(link.Result);
     }
 }

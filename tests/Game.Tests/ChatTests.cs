@@ -1,7 +1,10 @@
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using UI.Windows.ChatWindow;
 using UnityEngine;
 using Xunit;
@@ -107,8 +110,8 @@ public class ChatTests
         Assert.Contains("disconnectedUI", output.Substring(output.LastIndexOf("show ChatWindow")));
     }
 
-    [Fact]
-    public void LinesAreRoutedByActionAndTheListKeepsTheNewest51OnTop()
+    // A chat window with an eu room, awake and started.
+    static ChatWindow NewWindow()
     {
         var window = new GameObject("Chat", typeof(RectTransform));
         window.SetActive(false);
@@ -118,6 +121,51 @@ public class ChatTests
         room.transform.SetParent(window.transform, false);
         window.SetActive(true);
         Engine.Frame();
+        return chat;
+    }
+
+    [Fact]
+    public void AChatClosedWhileItsSocketConnectsNeverJoins()
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        var port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        var http = new HttpListener();
+        http.Prefixes.Add($"http://127.0.0.1:{port}/");
+        http.Start();
+        // The chat server answers the handshake only once the window has closed, then waits for the join.
+        var closed = new TaskCompletionSource();
+        var received = Task.Run(async () =>
+        {
+            var context = await http.GetContextAsync();
+            await closed.Task;
+            var socket = (await context.AcceptWebSocketAsync(null)).WebSocket;
+            var buffer = new byte[1024];
+            var result = await socket.ReceiveAsync(buffer, CancellationToken.None);
+            return System.Text.Encoding.UTF8.GetString(buffer, 0, result.Count);
+        });
+
+        var chat = NewWindow();
+        chat.SetConfig(new Network.ChatConfig { uri = $"ws://127.0.0.1:{port}/", rooms = "eu" });
+        typeof(ChatWindow).GetMethod("OnOpening", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(chat, null);
+        typeof(ChatWindow).GetMethod("OnClosing", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(chat, null);
+        closed.SetResult();
+        for (var i = 0; i < 60 && !received.IsCompleted; i++)
+        {
+            Engine.Frame();
+            Thread.Sleep(15);
+        }
+        Assert.False(received.IsCompletedSuccessfully && received.Result.Contains("join"));
+        http.Stop();
+        Object.Destroy(chat.gameObject);
+        Engine.Frame();
+    }
+
+    [Fact]
+    public void LinesAreRoutedByActionAndTheListKeepsTheNewest51OnTop()
+    {
+        var chat = NewWindow();
         var receive = typeof(ChatWindow).GetMethod("OnMessageReceived", BindingFlags.NonPublic | BindingFlags.Instance);
         for (var i = 1; i <= 60; i++)
         {
@@ -127,7 +175,7 @@ public class ChatTests
         Engine.Frame();
         var lines = chat.GetComponentsInChildren<ChatEntry>().Select(e => e.GetComponentsInChildren<UnityEngine.UI.Text>().First(t => t.name == "messageText").text).ToArray();
         Assert.Equal(Enumerable.Range(10, 51).Reverse().Select(i => "line " + i), lines);
-        Object.Destroy(window);
+        Object.Destroy(chat.gameObject);
         Engine.Frame();
     }
 }

@@ -69,4 +69,30 @@ public class ProtocolTests
         Assert.Equal(expected, ReadFrame(stream));
         listener.Stop();
     }
+
+    [Fact]
+    public void AConnectWithoutAServerIsReportedAsADisconnect()
+    {
+        InProcessOrder.DropNetworkManager();
+        var manager = new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        var disconnected = false;
+        Action handler = () => disconnected = true;
+        NetworkManager.DisconnectHandler += handler;
+        manager.ServerConnect();
+        for (int i = 0; i < 100 && !disconnected; i++)
+            Engine.Frame();
+        NetworkManager.DisconnectHandler -= handler;
+        Assert.True(disconnected);
+    }
+
+    [Fact]
+    public void ServersAndRoomsTakeTheClusterTheyAreListedUnder()
+    {
+        var config = Newtonsoft.Json.JsonConvert.DeserializeObject<ServerListConfig>(
+            "{\"clusters\":{\"ru\":{\"servers\":{\"4\":{\"server_id\":4,\"protocol\":19,\"rooms\":[{\"id\":1}]}}}}}");
+        config.PostProcess();
+        var server = config.clusters[ClusterType.ru].GetServer(4);
+        Assert.Equal(ClusterType.ru, server.cluster);
+        Assert.Equal(ClusterType.ru, server.rooms[0].cluster);
+    }
 }

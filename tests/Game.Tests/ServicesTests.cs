@@ -60,6 +60,9 @@ public class ServicesTests
         RunFrames(() => page != null || error != null, 15);
         Assert.Null(error);
         Assert.Contains("\"clusters\"", page);
+        // The request's object is gone once it has answered.
+        Engine.Frame();
+        Assert.Null(GameObject.Find("WWWHelper"));
 
         run.StopServer();
         page = error = null;

@@ -55,8 +55,18 @@ namespace BestHTTP.WebSocket
 
         public void Close()
         {
-            if (_closing || !IsOpen)
+            if (_closing)
             {
+                return;
+            }
+            if (!IsOpen)
+            {
+                // Still connecting: the connect is given up.
+                if (_socket.State is WebSocketState.None or WebSocketState.Connecting)
+                {
+                    _closing = true;
+                    _socket.Abort();
+                }
                 return;
             }
             _closing = true;

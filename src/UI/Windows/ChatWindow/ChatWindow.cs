@@ -310,12 +310,11 @@ namespace UI.Windows.ChatWindow
         }
 
         /// <summary>
-        /// A socket that is not yet open is left untouched and keeps its handlers; OnOpenSocket
-        /// catches such a stale socket when it opens and closes it.
+        /// Takes the handlers off a socket, open or still connecting, and closes it.
         /// </summary>
         private void DetachCurrentSocket(BestHTTP.WebSocket.WebSocket webSocket)
         {
-            if (webSocket == null || !webSocket.IsOpen)
+            if (webSocket == null)
                 return;
 
             webSocket.OnMessage -= OnMessageReceived;
@@ -359,12 +358,14 @@ namespace UI.Windows.ChatWindow
         }
 
         /// <summary>
-        /// An error from any socket, even a replaced one, shows the disconnected state and drops
-        /// the current socket reference.
+        /// An error from the current socket shows the disconnected state and drops the socket
+        /// reference; one from a replaced socket changes nothing.
         /// </summary>
         private void OnErrorDesc(BestHTTP.WebSocket.WebSocket webSocket, string errorMessage)
         {
             Debug.LogError($"Error: {errorMessage}");
+            if (_socket != webSocket)
+                return;
 
             _connectingUI.SetActive(false);
             _disconnectedUI.SetActive(true);
