@@ -43,6 +43,7 @@ public class FoodManager : EventBehaviour
 	private Pooling.ProjectPools.FoodPool									_foodPool;
 	private bool															_effectsEnabled			= true;
 	private bool															_enableTutorPhysics;
+	private IDisposable														_batterySaving;
 
 	public static FoodManager Instance { get; private set; }
 
@@ -56,9 +57,15 @@ public class FoodManager : EventBehaviour
 	private void Bind()
 	{
 		var resolver = App.Common.Resolve<CSettings>();
-		resolver.BatterySaving
+		_batterySaving = resolver.BatterySaving
 			.Select(BatterySavingHelper.IsFoodEffectsEnabled)
 			.Subscribe(effectsEnabled => _effectsEnabled = effectsEnabled);
+	}
+
+	protected override void OnDestroy()
+	{
+		base.OnDestroy();
+		_batterySaving?.Dispose();
 	}
 
 	private void Start()
@@ -90,10 +97,9 @@ public class FoodManager : EventBehaviour
 	{
 		foreach (Food food in _tutorialFoodOnScene)
 			food.ReturnToPool();
-		foreach (Food food in _tickableFood)
-			food.ReturnToPool();
+		// Main-game food keeps animating; it stays on scene.
+		_tickableFood.RemoveAll(_tutorialFoodOnScene.Contains);
 		_tutorialFoodOnScene.Clear();
-		_tickableFood.Clear();
 	}
 
 	public void SpawnTutorial(int id, Vector2 pos)

@@ -170,6 +170,7 @@ public class GameBoardTutorial : MonoBehaviour
         
         _cells.Clear();
         actorCache.Clear();
+        _physics.Clear();
         
         selfActor = null;
     }

@@ -88,8 +88,9 @@ public class MouseInputManager : MonoBehaviour {
         // Only the direction is kept; the target is placed one screen height from the centre along
         // it, far enough to keep the movement at full speed.
         Vector2 screenPos = new Vector2(normCnol.x, normCnol.y) * Screen.height + screenCenter;
-        _contract.MovePoint.Value = _contract.ShootPoint.Value =
-                _cameraManager.UICamera.Value.ScreenToWorldPoint(screenPos);
+        _contract.MovePoint.Value = _cameraManager.UICamera.Value.ScreenToWorldPoint(screenPos);
+        // While Q is held, Update aims the shoot point at the cursor.
+        if (!_qPressed) _contract.ShootPoint.Value = _contract.MovePoint.Value;
     }
 
     private void HandleMouseEvents() {

@@ -60,10 +60,10 @@ public class TouchManager : MonoBehaviour, IPointerClickHandler, IBeginDragHandl
     {
         // Split and shoot fire only when ControlsV2 is off. The flag stays set afterwards, so a
         // third quick click fires again.
-        if (_doubleClick && !SettingsManager.Reactive.ControlsV2.Value)
+        // _controls is assigned asynchronously in Awake; until it resolves a double click does nothing.
+        if (_doubleClick && !SettingsManager.Reactive.ControlsV2.Value && _controls != null)
         {
             _contract.SplitShootPoint.Value = BoardCamera.ScreenToWorldPoint(pointer.position).ToVector2();
-            // _controls is assigned asynchronously in Awake and stays null until it resolves.
             if (_controls.SplitButtonMode.Value == ButtonModeType.Split)
                 _contract.SplitCommand.Execute();
             else

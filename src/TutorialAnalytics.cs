@@ -28,7 +28,8 @@ public class TutorialAnalytics {
 
     public void PrepareAnalytics(int scenesCount) {
         PlayerPrefs.SetInt(TUTORIAL_ANALYTICS_SEND, 0);
-        PlayerPrefs.SetInt(TUTORIAL_ANALYTICS_FINAL_SCENE_ID, scenesCount);
+        // Scenes are counted from 0, so the last one has index scenesCount - 1.
+        PlayerPrefs.SetInt(TUTORIAL_ANALYTICS_FINAL_SCENE_ID, scenesCount - 1);
     }
 
     public void SceneAnalytics(int sceneIndex, float timeSec) {

@@ -85,7 +85,7 @@ public class TutorialFinger : MonoBehaviour
 
                 var actualP = (corner1 + corner2) / 2f;
 
-                transform.rotation = Quaternion.Euler(0, 0, -Vector2.Angle(GraphicsOrientation, Vector2.up));
+                transform.rotation = Quaternion.Euler(0, 0, Vector2.Angle(GraphicsOrientation, Vector2.up));
 
                 destination = actualP - new Vector3(0, _maxDimension + _maxDimension / 2f, 0);
                 wiggle = actualP - new Vector3(0, _maxDimension / 2f, 0);

@@ -266,6 +266,8 @@ public class TutorialSplitVirusScene : ITutorialScene
     GameBoardTutorial.PlayerVirusCollisionHandler -= OnPlayerVirusCollision;
     GameBoardTutorial.EatPlayerHandler -= OnEatPlayer;
     GameBoardTutorial.JoystickMoveHandler -= OnJoystickMove;
+    GameBoardTutorial.JoystickMoveHandler -= OnWaitJoystickMove;
+    TutorialFadePanel.Instance.ClickHandler -= OnEatModeTouchManagerClick;
     _switchDisposable?.Dispose();
     _shootDisposable?.Dispose();
 

@@ -238,6 +238,7 @@ public class BattleTests : IClassFixture<BattleTests.Run>
     {
         var cell = NewCell(100, Vector2.zero);
         Assert.Equal(5.642f, cell.Radius, 3);
+        Assert.Equal(100 / Mathf.PI, cell.GetRadiusSqr(), 3);
         cell.AddMass(300);
         Assert.Equal(11.284f, cell.Radius, 3);
         // The velocity moves toward the server's at 100 a second; a gap to the server position adds 3 times itself a second.
@@ -267,6 +268,48 @@ public class BattleTests : IClassFixture<BattleTests.Run>
         {
             GameBoard.boardSize = size;
             Object.DestroyImmediate(cell.gameObject);
+        }
+    }
+
+    sealed class Ticker : UnityEngine.ApiProxy.MonoBehaviourManual, UnityEngine.ApiProxy.ITickable
+    {
+        public int Ticks;
+        public GameObject Enables;
+
+        public void Tick(float dt)
+        {
+            Ticks++;
+            Enables?.SetActive(true);
+        }
+    }
+
+    [Fact]
+    public void TheUpdateManagerTicksWhatIsEnabledFromItsNextLoopAndNotWhatWasDisabled()
+    {
+        var holder = new GameObject("updates");
+        holder.SetActive(false);
+        var manager = holder.AddComponent<UnityEngine.ApiProxy.MonoBehaviourUpdateManager>();
+        void Update() => typeof(UnityEngine.ApiProxy.MonoBehaviourUpdateManager).GetMethod("Update", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, null);
+        var second = new GameObject("second");
+        second.SetActive(false);
+        var enabled = second.AddComponent<Ticker>();
+        var first = new GameObject("first").AddComponent<Ticker>();
+        first.Enables = second;
+        try
+        {
+            // The first enables the second inside its Tick; then the first is disabled between loops.
+            Update();
+            first.gameObject.SetActive(false);
+            Update();
+            Assert.Equal(1, first.Ticks);
+            Assert.Equal(1, enabled.Ticks);
+        }
+        finally
+        {
+            Object.DestroyImmediate(first.gameObject);
+            Object.DestroyImmediate(second);
+            Object.DestroyImmediate(holder);
+            UnityEngine.ApiProxy.MonoBehaviourManual.CommitTick();
         }
     }
 

@@ -215,6 +215,23 @@ public class TutorialTests : IClassFixture<TutorialTests.Runs>, System.IDisposab
     }
 
     [Fact]
+    public void ClearingTheTutorialSceneReturnsEachFoodToThePoolOnce()
+    {
+        Board();
+        var go = new GameObject("TutorialFood");
+        go.SetActive(false);
+        var food = go.AddComponent<FoodManager>();
+        var pool = _pools.FindPool<FoodPool>();
+        Engine.SetField(food, "_foodPool", pool);
+        var size = pool.CurrentSize;
+        food.SpawnTutorial(1, Vector2.zero);
+        food.SpawnTutorial(2, Vector2.one);
+        food.ClearTutorialScene();
+        Assert.Equal(size, pool.CurrentSize);
+        Object.DestroyImmediate(go);
+    }
+
+    [Fact]
     public void SplitHalvesEveryPartFrom25AndAShotTakes15FromEveryPartOver35()
     {
         var board = Board();

@@ -75,7 +75,8 @@ namespace Battle.CellsControllers
         }
 
         public void RemoveNeighbour(DeformableController pc) {
-            _collideWith.Remove(pc._instanceId);
+            // Neighbours are keyed by their collider's id, as OnTriggerEnter2D adds them.
+            if (pc._collider != null) _collideWith.Remove(pc._collider.GetInstanceID());
         }
 
         private void SyncDeformation(float dt) {
@@ -96,7 +97,7 @@ namespace Battle.CellsControllers
         private void ColliderUpdateTask() {
             if(_collider == null || !_collider.enabled)
                 return;
-            if(Time.frameCount % UnityEngine.Random.Range(2, 3) != 0)
+            if(Time.frameCount % UnityEngine.Random.Range(2, 4) != 0)
                 return;
             float diff = Mathf.Abs(1f - _radius / _collider.radius);
             if(diff < 0.05f)

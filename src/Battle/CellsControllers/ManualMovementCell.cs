@@ -115,10 +115,10 @@ namespace Battle.CellsControllers
 
         private void ProcessMoveByInertia(float dt)
         {
-            // The position is cached before translating, and both Position and the bounds check
+            // The position is cached after translating, and both Position and the bounds check
             // read this cached value.
-            _cachedPosition = transform.localPosition;
             transform.Translate(_inertia * dt);
+            _cachedPosition = transform.localPosition;
         }
 
         private void ProcessScale(float dt)

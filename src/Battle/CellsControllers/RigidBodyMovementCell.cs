@@ -64,7 +64,8 @@ namespace Battle.CellsControllers
             _serverPositionDifference = Vector3.zero;
             // Radius comes from the mass taken as an area, so r = sqrt(m/π). A mass of 100 gives a
             // radius of about 5.64.
-            _radius = _radiusCurrent = Mathf.Sqrt(_mass / Mathf.PI);
+            _radiusSqr = _mass / Mathf.PI;
+            _radius = _radiusCurrent = Mathf.Sqrt(_radiusSqr);
             _radiusLerp = true;
             // Runs one scale step right away so a reused cell does not show its previous size for
             // a frame.
@@ -331,8 +332,7 @@ namespace Battle.CellsControllers
         public virtual void AddMass(int mass)
         {
             _mass += mass;
-            // The square of the radius is kept for distance checks without a square root. It is
-            // refreshed only here, not in Init.
+            // The square of the radius is kept for distance checks without a square root.
             _radiusSqr = _mass / Mathf.PI;
             _radius = Mathf.Sqrt(_radiusSqr);
             _radiusLerp = true;

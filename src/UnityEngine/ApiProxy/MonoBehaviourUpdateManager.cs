@@ -7,6 +7,8 @@ namespace UnityEngine.ApiProxy
         private void Update()
         {
             var deltaTime = Time.deltaTime;
+            // Objects enabled or disabled since the last loop join or leave before it.
+            MonoBehaviourManual.CommitTick();
 
             foreach (var tickable in MonoBehaviourManual.Tickable)
             {
@@ -21,6 +23,7 @@ namespace UnityEngine.ApiProxy
         private void FixedUpdate()
         {
             var deltaTime = Time.fixedDeltaTime;
+            MonoBehaviourManual.CommitFixed();
 
             foreach (var fixedTickable in MonoBehaviourManual.FixedTickable)
             {
