@@ -37,8 +37,13 @@ public class BasicWindow : EventBehaviour
 
       if (now)
       {
+        // Stops a running hide, so its fade and its OnHideComplete cannot undo this show.
+        _rectTransform.DOKill();
+        _canvasGroup.DOKill();
+        _canvasGroup.alpha = 1;
         gameObject.SetActive(true);
         _rectTransform.anchoredPosition = Vector3.zero;
+        _showCompleteFlag = true;
       }
       else
       {

@@ -29,7 +29,8 @@ public static class Extensions
 
     public static Vector2 GetPercentPivot(this SpriteRenderer render)
     {
-        Vector2 worldSize = render.GetWorldSize();
+        // The sprite's own size, unscaled like its pivot.
+        Vector2 worldSize = render.sprite.GetWorldSize();
         worldSize *= render.sprite.pixelsPerUnit;
         Vector2 pivot = render.sprite.pivot;
         Vector2 perspectivePivot = new Vector2(pivot.x / worldSize.x, pivot.y / worldSize.y);

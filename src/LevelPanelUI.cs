@@ -63,11 +63,10 @@ public class LevelPanelUI : EventBehaviour
         long expNext = 5000;
         long expPrev = 5000;
 
-        // FillCache is static but runs in every Awake. Add throws on a second instance because the
-        // keys already exist.
+        // FillCache is static but runs in every Awake; a second instance writes the same values.
         for (int i = 0; i <= maxLevel; i++)
         {
-            _expLevels.Add(i, expPrev);
+            _expLevels[i] = expPrev;
             expNext = (long)(expNext * 1.15f);
             expPrev += expNext;
         }

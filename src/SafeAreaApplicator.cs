@@ -35,6 +35,8 @@ public class SafeAreaApplicator : MonoBehaviour
         // ReactiveProperty replays its current value, so the safe area is applied immediately on
         // enable as well as on each rotation.
         _orientation.Subscribe(ApplySafeArea).AddTo(_dispose);
+        // The replay may have disabled this component before AddTo ran.
+        if (!enabled) _dispose.Clear();
     }
 
     private void OnDisable()

@@ -27,6 +27,7 @@ public class ServersListPanel : TabManager
     private readonly List<int> _sortedClusterOrder = new List<int>();
 
     private readonly List<ServerLine> _roomLines = new List<ServerLine>();
+    private readonly CompositeDisposable _dispose = new CompositeDisposable();
 
     protected override void Awake()
     {
@@ -44,7 +45,12 @@ public class ServersListPanel : TabManager
         var manager = await App.Common.ResolveAsync<CServerListManager>();
         // Only reacts while the panel is active; a hidden panel rebuilds its lines when a tab is
         // selected from OnEnable instead.
-        manager.State.Where(s => s.Type == ServerListState.SUCCESS && gameObject.activeSelf).Subscribe(_ => { RefreshServerLines(); });
+        manager.State.Where(s => s.Type == ServerListState.SUCCESS && gameObject.activeSelf).Subscribe(_ => { RefreshServerLines(); }).AddTo(_dispose);
+    }
+
+    private void OnDestroy()
+    {
+        _dispose.Clear();
     }
 
     /// <summary>

@@ -72,13 +72,29 @@ public class ShopTests
     }
 
     [Fact]
+    public void BoostsOpenedBeforeTheShopDataArrivesDescribeItsAmounts()
+    {
+        using var run = new GameRun();
+        run.Prefs("p", Done);
+        var output = run.Play("p", "call GameStartPanel ShopClick\nwait 0.3\nclick TabsRoot/Boosts\nwait 4\nshow BoostsPage\nquit\n");
+        Assert.Contains("description \"Start with 50 extra mass\"", output);
+        Assert.Contains("description \"Merge cells 20% faster\"", output);
+    }
+
+    [Fact]
     public void WatchingAVideoPaysCoinsAndCountsTheVideosDown()
     {
-        var output = Play("click TabsRoot/Coins\nshow CoinsPage/Video\ncall CoinsPage/Video Click\nwait 0.5\nshow CoinsPage/Video\nshow coinsText\n");
+        const string watch = "call CoinsPage/Video Click\nwait 0.5\n";
+        var output = Play("click TabsRoot/Coins\nshow CoinsPage/Video\n" + watch + "show CoinsPage/Video\nshow coinsText\n" +
+                          watch + watch + watch + watch + "show CoinsPage/Video\n");
         Assert.Contains("Ad shown: rewardedVideo", output);
         Assert.Contains("leftText \"Videos left today: 5\"\n  coinsRewardText \"x20\"", output);
         Assert.Contains("leftText \"Videos left today: 4\"", output);
         Assert.Contains("coinsText \"120\"", output);
+        // None left: the button is off.
+        var last = output.Substring(output.LastIndexOf("> show CoinsPage/Video"));
+        Assert.Contains("leftText \"Videos left today: 0\"", last);
+        Assert.Contains("BuyButton [button off]", last);
     }
 
     [Fact]

@@ -73,7 +73,7 @@ namespace UI.Core
             if (force)
             {
                 _socialContent.anchoredPosition = Vector2.zero;
-                _chatContent.anchoredPosition = Vector3.zero;
+                _chatContent.anchoredPosition3D = _initialPosition;
                 _canvasGroup.alpha = 1;
                 _canvas.State.Value = CanvasStage.Opened;
             }
@@ -107,6 +107,7 @@ namespace UI.Core
             {
                 // A forced close passes through Closing straight to Closed and leaves positions
                 // untouched. The next animated open resets them itself.
+                _chatContent.DOKill();
                 _canvas.State.Value = CanvasStage.Closed;
                 _canvasGroup.alpha = 0;
             }

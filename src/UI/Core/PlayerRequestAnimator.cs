@@ -84,8 +84,9 @@ namespace UI.Core
             _canvas.State.Value = CanvasStage.Closing;
             if (force)
             {
-                // Only the state changes here. The content stays in place unless the closed
-                // handler disables it.
+                // The content stays in place unless the closed handler disables it. A running open
+                // tween is stopped, so it cannot mark the canvas Opened.
+                _contents.DOKill();
                 _canvas.State.Value = CanvasStage.Closed;
             }
             else

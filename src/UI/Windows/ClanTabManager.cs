@@ -32,6 +32,12 @@ namespace UI.Windows
             _contract.Tab.Subscribe(TabSelected);;
         }
 
+        private void OnDestroy()
+        {
+            if (_contract != null && NetworkManager.Instance != null)
+                NetworkManager.Instance.RemovePacketHook(typeof(ClanInfoPacket), OnReceiveClanInfo);
+        }
+
         public override void SelectTab(Tab tab)
         {
             base.SelectTab(tab);

@@ -44,6 +44,11 @@ namespace UI.Windows
       this.ClanTabManager.StartConstruct(_windowContainer);
     }
 
+    private void OnDestroy()
+    {
+      _dispose.Clear();
+    }
+
     private readonly RContainer _windowContainer = new RContainer();
     private readonly CompositeDisposable _dispose = new CompositeDisposable();
   }

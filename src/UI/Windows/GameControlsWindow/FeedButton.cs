@@ -16,6 +16,7 @@ namespace UI.Windows.GameControlsWindow
         private Vector2 _swappedPos;
 
         private CGameControlsWindow _contract;
+        private readonly CompositeDisposable _dispose = new CompositeDisposable();
 
         public void AwakeConstruct(RContainer context)
         {
@@ -37,9 +38,14 @@ namespace UI.Windows.GameControlsWindow
             _contract = context.Resolve<CGameControlsWindow>();
 
             var settings = App.Common.Resolve<CSettings>();
-            settings.SwapControls.Subscribe(RefreshSwappedPosition);
+            settings.SwapControls.Subscribe(RefreshSwappedPosition).AddTo(_dispose);
             // The button is only visible while ControlsV2 is on.
-            settings.ControlsV2.Subscribe(b => gameObject.SetActive(b));
+            settings.ControlsV2.Subscribe(b => gameObject.SetActive(b)).AddTo(_dispose);
+        }
+
+        private void OnDestroy()
+        {
+            _dispose.Clear();
         }
 
         void IPointerClickHandler.OnPointerClick(PointerEventData eventData)

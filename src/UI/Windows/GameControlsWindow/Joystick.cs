@@ -31,6 +31,7 @@ namespace UI.Windows.GameControlsWindow
         private bool _isSwapped   = false;
 
         private CGameControlsWindow _contract;
+        private readonly CompositeDisposable _dispose = new CompositeDisposable();
 
         public void AwakeConstruct(Red.RContainer context)
         {
@@ -56,10 +57,10 @@ namespace UI.Windows.GameControlsWindow
             }
             else
             {
-                settings.HandBrake.Subscribe(b => _handBrake                                = b);
-                settings.FloatingJoystick.Subscribe(SetFloating);
+                settings.HandBrake.Subscribe(b => _handBrake                                = b).AddTo(_dispose);
+                settings.FloatingJoystick.Subscribe(SetFloating).AddTo(_dispose);
 
-                settings.SwapControls.Subscribe(RefreshSwappedPosition);
+                settings.SwapControls.Subscribe(RefreshSwappedPosition).AddTo(_dispose);
             }
         }
 
@@ -77,9 +78,9 @@ namespace UI.Windows.GameControlsWindow
             // Normal is scaled by screen height around the centre, so a full deflection of 1
             // reaches half a screen height above the centre on a 1080-pixel-high screen; the
             // screen point then becomes a world point.
-            _contract.MovePoint.Value = offsetPoint * Screen.height + centerPoint;
+            var movePoint = offsetPoint * Screen.height + centerPoint;
 
-            _contract.MovePoint.Value = _battleCamera.ScreenToWorldPoint(_contract.MovePoint.Value).ToVector2();
+            _contract.MovePoint.Value = _battleCamera.ScreenToWorldPoint(movePoint).ToVector2();
 
             // A zero direction has no normal, so the last split-shoot point is kept.
             if (normalPoint != Vector2.zero)
@@ -239,6 +240,14 @@ namespace UI.Windows.GameControlsWindow
                 // have moved.
                 RefreshSwappedPosition(_isSwapped);
             }
+        }
+
+        private void OnDestroy()
+        {
+            _dispose.Clear();
+            TouchManager.OnBeginDragEvent -= OnBeginDrag;
+            TouchManager.OnDragEvent      -= OnDrag;
+            TouchManager.OnEndDragEvent   -= OnEndDrag;
         }
     }
 }

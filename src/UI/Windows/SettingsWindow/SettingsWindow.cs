@@ -41,6 +41,7 @@ namespace UI.Windows.SettingsWindow
 		private CSettingsWindow _contract;
 
 		private readonly RContainer _windowContainer = new RContainer();
+		private readonly CompositeDisposable _dispose = new CompositeDisposable();
 
 		private void Awake()
 		{
@@ -57,7 +58,12 @@ namespace UI.Windows.SettingsWindow
 			{
 				_help1.SetActive(!b);
 				_help2.SetActive(b);
-			});
+			}).AddTo(_dispose);
+		}
+
+		private void OnDestroy()
+		{
+			_dispose.Clear();
 		}
 
 		private void Start()

@@ -25,6 +25,7 @@ namespace UI.Windows.ShopWindow {
 		private readonly Dictionary<Back, BackSettings> _backsCached = new Dictionary<Back, BackSettings> ();
 		private CUICanvas _canvas;
 		private CBackgroundManager _bgcontract;
+		private readonly CompositeDisposable _dispose = new CompositeDisposable();
 
 		private void Awake()
 		{
@@ -55,14 +56,14 @@ namespace UI.Windows.ShopWindow {
 		{
 			_contract = App.Common.Resolve<CSkinsManager>();
 			_bgcontract = App.Common.Resolve<CBackgroundManager>();
-			_contract.Current.Subscribe(SkinSelected);
-			_contract.IsUnlimitedSkins.Subscribe(bought => _buyButton.gameObject.SetActive(!bought));
+			_contract.Current.Subscribe(SkinSelected).AddTo(_dispose);
+			_contract.IsUnlimitedSkins.Subscribe(bought => _buyButton.gameObject.SetActive(!bought)).AddTo(_dispose);
 			
 			_canvas = context.Resolve<CUICanvas>();
 			_canvas.OnOpening.Subscribe((_) => Refresh());
 			// Replacements are applied only while the canvas is opened; otherwise Refresh on
 			// opening catches up.
-			_contract.Skins.ObserveReplace().Where((e) => _canvas.State.Value == CanvasStage.Opened).Subscribe((e) => RefreshItem(e.Key, e.NewValue));
+			_contract.Skins.ObserveReplace().Where((e) => _canvas.State.Value == CanvasStage.Opened).Subscribe((e) => RefreshItem(e.Key, e.NewValue)).AddTo(_dispose);
 			_bgcontract.Selected.Subscribe(back =>
 			{
 				// Backgrounds without a child entry keep the frame where it is.
@@ -70,7 +71,12 @@ namespace UI.Windows.ShopWindow {
 				_backSelectFrame.transform.SetParent(_backsCached[back].transform);
 				_backSelectFrame.transform.localPosition = Vector3.zero;
 				_backSelectFrame.transform.localScale =  Vector3.one;
-			});
+			}).AddTo(_dispose);
+		}
+
+		private void OnDestroy()
+		{
+			_dispose.Clear();
 		}
 
 		private void OnEnable()

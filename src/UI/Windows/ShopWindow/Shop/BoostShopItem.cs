@@ -52,7 +52,7 @@ namespace UI.Windows.ShopWindow.Shop
 				var translation = Legacy_TranslationManager.GetTranslation(key);
 				switch (boostType)
 				{
-					// _amount and _percent are 0 until DataUpdated runs, so earlier texts show 0.
+					// _amount and _percent are 0 until DataUpdated runs and builds the text again.
 					case BoostType.Mass: description.text = string.Format(translation, _amount); break;
 					case BoostType.Union: description.text = string.Format(translation, _percent); break;
 					case BoostType.ShowMass: description.text = translation; break;
@@ -138,6 +138,7 @@ namespace UI.Windows.ShopWindow.Shop
 			
 		    _amount = entry.amount;
 		    _percent = entry.percent;
+		    RefreshTranslation();
 	    }
 	}
 }

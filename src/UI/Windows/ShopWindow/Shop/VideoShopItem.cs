@@ -44,11 +44,10 @@ namespace UI.Windows.ShopWindow.Shop
         protected override void Bind(RContainer context)
         {
             var wallet = context.Resolve<CShopWallet>();
-            // The buy button stays enabled while VideosLeft is zero or more and turns off only on
-            // a negative count.
+            // The buy button stays enabled while videos are left and turns off at zero.
             wallet
                 .VideosLeft
-                .Select(a => a >= 0)
+                .Select(a => a > 0)
                 .ToReactiveCommand(true)
                 .BindTo(BuyButton);
 
