@@ -102,7 +102,7 @@ public sealed class GameRun : IDisposable
     }
 
     // A free port; with next, one whose next port is free too (the stand-in's second server listens there).
-    private static int FreePort(bool next = false)
+    internal static int FreePort(bool next = false)
     {
         while (true)
         {

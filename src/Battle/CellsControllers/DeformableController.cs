@@ -15,7 +15,6 @@ namespace Battle.CellsControllers
         private readonly Dictionary<int, BorderInfo> _collideBorder = new Dictionary<int, BorderInfo>(2);
         private readonly Dictionary<int, DeformableController> _collideWith = new Dictionary<int, DeformableController>(8);
 
-        private int _instanceId;
         private MeshFilter _meshFilter;
 
         private VertMoveInfo[] _vertsMoveInfo;
@@ -39,7 +38,6 @@ namespace Battle.CellsControllers
 
         protected override void Awake() {
             base.Awake();
-            _instanceId = GetInstanceID();
             _meshFilter = _cellGraphics.GetComponent<MeshFilter>();
             var enabled = BatterySavingHelper.IsDeformationEnabled(SettingsManager.Reactive.BatterySaving.Value);
             if (!enabled) return;
