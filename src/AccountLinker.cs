@@ -49,15 +49,13 @@ public class AccountLinker
 			NetworkManager.Instance.AddPacketHook(typeof(LinkAccountResult), OnReceiveLinkAccountResult);
 			// Subscribes to disconnects so a dropped connection ends the flow through FailHandler
 			// rather than leaving it waiting.
-			NetworkManager.DisconnectHandler = (Action)Delegate.Combine(NetworkManager.DisconnectHandler, new Action(OnDisconnect));
+			NetworkManager.DisconnectHandler += OnDisconnect;
 		}
 
 		private void Clear()
 		{
 			NetworkManager.Instance.RemovePacketHook(typeof(LinkAccountResult), OnReceiveLinkAccountResult);
-			// Delegate.Remove matches on target and method, so a new Action wrapping the same
-			// method removes the one added in Init.
-			NetworkManager.DisconnectHandler = (Action)Delegate.Remove(NetworkManager.DisconnectHandler, new Action(OnDisconnect));
+			NetworkManager.DisconnectHandler -= OnDisconnect;
 		}
 
 		private void OnReceiveLinkAccountResult(Packet pack)
@@ -142,14 +140,14 @@ public class AccountLinker
 		{
 			NetworkManager.Instance.AddPacketHook(typeof(GameAccountInfo), OnReceiveGameAccountInfo);
 			NetworkManager.Instance.AddPacketHook(typeof(LinkAccountResult), OnReceiveLinkAccountResult);
-			NetworkManager.DisconnectHandler = (Action)Delegate.Combine(NetworkManager.DisconnectHandler, new Action(OnDisconnect));
+			NetworkManager.DisconnectHandler += OnDisconnect;
 		}
 
 		private void Clear()
 		{
 			NetworkManager.Instance.RemovePacketHook(typeof(GameAccountInfo), OnReceiveGameAccountInfo);
 			NetworkManager.Instance.RemovePacketHook(typeof(LinkAccountResult), OnReceiveLinkAccountResult);
-			NetworkManager.DisconnectHandler = (Action)Delegate.Remove(NetworkManager.DisconnectHandler, new Action(OnDisconnect));
+			NetworkManager.DisconnectHandler -= OnDisconnect;
 		}
 
 		private void OnReceiveLinkAccountResult(Packet pack)
@@ -253,8 +251,8 @@ public class AccountLinker
 		var localSettings = new AccountMergePopupSettings
 		{
 			AcceptLocalEnabled = localLevel > remoteLevel,
-			AcceptLocal = string.Format(TranslationManager.GetTranslation("popup.mergeaccount.acceptlocal"), (object)localLevel),
-			AcceptRemote = string.Format(TranslationManager.GetTranslation("popup.mergeaccount.acceptremote"), (object)remoteLevel)
+			AcceptLocal = string.Format(TranslationManager.GetTranslation("popup.mergeaccount.acceptlocal"), localLevel),
+			AcceptRemote = string.Format(TranslationManager.GetTranslation("popup.mergeaccount.acceptremote"), remoteLevel)
 		};
 		var result = await localPopup.OpenAndResultAsync(localSettings).GetAwaiter();
 		switch (result)

@@ -9,11 +9,11 @@ public class ChangeMass : Packet
     {
         // The count is a 16-bit value read once before the loop; a repeated id makes
         // Dictionary.Add throw and aborts the read.
-        for (int i = ReadH(), j = 0; j < i; j++)
+        for (int count = ReadH(), j = 0; j < count; j++)
         {
             int id = ReadD();
-            int m = ReadD();
-            masses.Add(id, m);
+            int mass = ReadD();
+            masses.Add(id, mass);
         }
     }
 }

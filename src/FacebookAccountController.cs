@@ -105,8 +105,8 @@ public class FacebookAccountController : IAccountController
 
     private void LoginFacebook(Action callback)
     {
-        var accessToken = new List<string> {"public_profile", "email", "user_friends"};
-        FB.LogInWithReadPermissions(accessToken, (res) => { AuthFacebookCallback(res, callback); });
+        var permissions = new List<string> {"public_profile", "email", "user_friends"};
+        FB.LogInWithReadPermissions(permissions, (res) => { AuthFacebookCallback(res, callback); });
     }
 
     public string GetAccessToken()

@@ -9,8 +9,8 @@ public class FriendList : Packet
 
 	public override void ReadImpl()
 	{
-		int num = ReadD();
-		for (int i = 0; i < num; i++)
+		int count = ReadD();
+		for (int i = 0; i < count; i++)
 		{
 			FriendEntry friendEntry = new FriendEntry();
 			friendEntry.friendId = ReadD();

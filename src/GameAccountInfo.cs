@@ -55,12 +55,12 @@ public class GameAccountInfo : Packet
     {
         // The first byte is the number of entries. Each entry is a type byte, then an ASCII id,
         // then a UTF-8 name. Zero entries still gives a valid packet with no accounts.
-        var accountType = ReadC();
+        var accountCount = ReadC();
 
-        for (var i = 0; i < accountType; i++)
+        for (var i = 0; i < accountCount; i++)
         {
-            var true_type = (RequestLinkAccount.SocialType) ReadC();
-            switch (true_type)
+            var socialType = (RequestLinkAccount.SocialType) ReadC();
+            switch (socialType)
             {
                 case RequestLinkAccount.SocialType.SOCIAL_VK:
                     vkUserId = ReadASCII();
@@ -85,7 +85,7 @@ public class GameAccountInfo : Packet
                 // An unknown type stops reading, because its payload length is unknown. Later
                 // entries are skipped and valid stays false.
                 default:
-                    UnityEngine.Debug.LogError("Unknown account type: " + true_type);
+                    UnityEngine.Debug.LogError("Unknown account type: " + socialType);
                     return;
             }
         }

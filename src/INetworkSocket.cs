@@ -52,7 +52,7 @@ public abstract class INetworkSocket : System.IDisposable
     protected string OnDisconnectCallbackMessage = "defaultError";
     
     public abstract bool SocketConnected();
-    public abstract void Connect(Network.ServerConfig cse);
+    public abstract void Connect(Network.ServerConfig server);
     public abstract bool SendPacket(INetOutPacket packet);
     public abstract void Close(NetDisconnectReason reason);
     private readonly Queue<Packet> _inboundPackets = new Queue<Packet>();
@@ -181,10 +181,10 @@ public abstract class INetworkSocket : System.IDisposable
         }
     }
 
-    protected void SetDisconnectState(int result, string par1)
+    protected void SetDisconnectState(int result, string message)
     {
         OnDisconnectCallbackResult = result;
-        OnDisconnectCallbackMessage = par1;
+        OnDisconnectCallbackMessage = message;
     }
     
     private void PreProcessPacket(Packet pack)
@@ -193,7 +193,7 @@ public abstract class INetworkSocket : System.IDisposable
         if (!(pack is AuthLoginResult)) 
             return;
         
-        if ((pack as AuthLoginResult).result == 0)
+        if ((pack as AuthLoginResult).result == AuthLoginResult.RESULT_OK)
         {
             State.Value = NetState.ServerAuthed;
         }

@@ -11,8 +11,8 @@ public class KeyPacket : Packet
         
         // These three ints are read only to move past them in the stream; their values are
         // discarded.
-        var idsize = ReadD();
-        var carSize = ReadD();
+        ReadD();
+        ReadD();
         ReadD();
     }
 

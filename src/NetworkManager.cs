@@ -74,19 +74,15 @@ public class NetworkManager : MonoBehaviour
 		}
 		else
 		{
-			IDictionary<Type, NetworkManager.PacketHookHandler> packetHook = this._packetHook;
-			Type key = t;
-			packetHook[key] = (NetworkManager.PacketHookHandler)Delegate.Combine(packetHook[key], handler);
+			this._packetHook[t] += handler;
 		}
 	}
 
 	public void RemovePacketHook(Type t, NetworkManager.PacketHookHandler handler)
 	{
-		IDictionary<Type, NetworkManager.PacketHookHandler> packetHook = this._packetHook;
-		Type key = t;
 		// The indexer throws if the type was never hooked; removing the last handler leaves null,
 		// which ProcessPacketHooks skips.
-		packetHook[key] = (NetworkManager.PacketHookHandler)Delegate.Remove(packetHook[key], handler);
+		this._packetHook[t] -= handler;
 	}
 
 	public void AddPacketHook(NetworkManager.PacketHookHandler handler)
@@ -116,21 +112,21 @@ public class NetworkManager : MonoBehaviour
 		{
 			return;
 		}
-		NetworkManager.PacketHookHandler packetHookHandler2 = this._packetHook[toProcess.GetType()];
-		if (packetHookHandler2 == null)
+		NetworkManager.PacketHookHandler typeHandler = this._packetHook[toProcess.GetType()];
+		if (typeHandler == null)
 		{
 			return;
 		}
-		packetHookHandler2(toProcess);
+		typeHandler(toProcess);
 	}
 
-	public void ServerConnect(ServerConfig cse = null)
+	public void ServerConnect(ServerConfig server = null)
 	{
 		// Closes any old socket first; its disconnect callback still fires, but _socket is only
 		// cleared when it matches the socket that closed.
 		if (this._socket != null)
 		{
-			Log.Verbose("Network", "NM::ServerConnect " + _socket.ToString());
+			Log.Verbose(Logger, "NM::ServerConnect " + _socket.ToString());
 			this._socket.Close(NetDisconnectReason.CloseCalled);
 		}
 		// WebGL cannot open raw sockets, so it uses web sockets.
@@ -144,12 +140,12 @@ public class NetworkManager : MonoBehaviour
 		}
 		this._socket.OnNetworkDisconnected += NetworkDisconnected;
 		this._socket.OnPostProcessPacket += ProcessPacketHooks;
-		this._socket.Connect(cse);
+		this._socket.Connect(server);
 	}
 
 	private void NetworkDisconnected(INetworkSocket currentSocket, NetState socketState)
 	{
-		Log.Verbose("Network", "NM::NetworkDisconnected " + currentSocket.ToString());
+		Log.Verbose(Logger, "NM::NetworkDisconnected " + currentSocket.ToString());
 		// Unsubscribes first so a socket that is already disposed cannot raise events twice.
 		currentSocket.OnNetworkDisconnected -= NetworkDisconnected;
 		currentSocket.OnPostProcessPacket -= ProcessPacketHooks;
@@ -200,13 +196,13 @@ public class NetworkManager : MonoBehaviour
 		{
 			return;
 		}
-		MiriZa.SDK.Core.Log.Verbose("Network", "NM::Disconnect " + Instance._socket.ToString());
+		MiriZa.SDK.Core.Log.Verbose(Logger, "NM::Disconnect " + Instance._socket.ToString());
 		Instance._socket.Close(NetDisconnectReason.CloseCalled);
 	}
 
 	private void OnDestroy()
 	{
-		Log.Verbose("Network", "NetworkManager::OnDestroy");
+		Log.Verbose(Logger, "NetworkManager::OnDestroy");
 		this._socket?.Close(NetDisconnectReason.Unknown);
 	}
 
@@ -234,8 +230,8 @@ public class NetworkManager : MonoBehaviour
 		}
 		// Example: pausing at 100s and resuming at 200s gives 100s, which is over the 80s limit,
 		// so the connection is dropped.
-		float num = Time.realtimeSinceStartup - this._pauseTime;
-		if (num > 80f)
+		float pausedSeconds = Time.realtimeSinceStartup - this._pauseTime;
+		if (pausedSeconds > 80f)
 		{
 			NetworkManager.Disconnect();
 		}

@@ -13,12 +13,12 @@ public class NetworkTcpSocket : INetworkSocket
 	{
 	}
 
-	public override void Connect(ServerConfig cse)
+	public override void Connect(ServerConfig server)
 	{
 		State.Value = NetState.ServerConnecting;
 		// A host name takes priority over the raw IP.
-		ConnectAddress = cse?.host ?? cse?.ip?.ToString();
-		ConnectPort = cse?.port ?? 0;
+		ConnectAddress = server?.host ?? server?.ip;
+		ConnectPort = server?.port ?? 0;
 		Log.Info(Logger, "Starting TCP connection to Login Server " + ConnectAddress + "[" + ConnectPort + "]");
 		ConnectImpl(ConnectAddress, ConnectPort);
 	}
@@ -43,10 +43,10 @@ public class NetworkTcpSocket : INetworkSocket
 			}
 			// The socket family must match the address, or connecting to an IPv6 endpoint fails.
 			this._socket = ((ipaddress.AddressFamily != AddressFamily.InterNetworkV6) ? new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp) : new Socket(AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp));
-			IPEndPoint iPEndPoint = new IPEndPoint(ipaddress, portnum);
+			IPEndPoint endPoint = new IPEndPoint(ipaddress, portnum);
 			this._socket.NoDelay = true;
-			this._socket.SendTimeout = 5000;
-			this._socket.ReceiveTimeout = 5000;
+			this._socket.SendTimeout = SOCKET_TIMEOUT;
+			this._socket.ReceiveTimeout = SOCKET_TIMEOUT;
 			// Some runtimes report a smaller timeout than the one set; in that case both timeouts
 			// are raised to a very large value.
 			if (this._socket.SendTimeout < SOCKET_TIMEOUT)
@@ -65,14 +65,14 @@ public class NetworkTcpSocket : INetworkSocket
 			Log.Info(Logger, string.Concat(new object[]
 			{
 				"Connecting to ",
-				iPEndPoint,
+				endPoint,
 				" send timeout: ",
 				this._socket.SendTimeout,
 				"ms recv timeout: ",
 				this._socket.ReceiveTimeout,
 				"ms"
 			}));
-			this._socket.BeginConnect(iPEndPoint, OnConnect, _socket);
+			this._socket.BeginConnect(endPoint, OnConnect, _socket);
 		}
 		catch (Exception e)
 		{
@@ -134,9 +134,9 @@ public class NetworkTcpSocket : INetworkSocket
 		CheckConnectTimeout = false;
 		try
 		{
-			int num = this._socket.EndReceive(receiveResult);
+			int bytesRead = this._socket.EndReceive(receiveResult);
 			// Zero bytes from EndReceive means the peer closed the connection in an orderly way.
-			if (num == 0)
+			if (bytesRead == 0)
 			{
 				throw new Exception("Server closed connection");
 			}
@@ -144,15 +144,15 @@ public class NetworkTcpSocket : INetworkSocket
 			// the loop drains every complete frame in the buffer.
 			lock (_inputBuffer)
 			{
-				this._inputBuffer.Put(this._recvBuffer, 0, num);
-				bool flag;
+				this._inputBuffer.Put(this._recvBuffer, 0, bytesRead);
+				bool frameProcessed;
 				do
 				{
-					flag = this.ProcessInputBuffer();
+					frameProcessed = this.ProcessInputBuffer();
 				}
-				while (flag);
+				while (frameProcessed);
 			}
-            BytesReceived += num;
+            BytesReceived += bytesRead;
             // The next receive is queued only after processing, so reads never overlap.
             this.BeginReceiveData();
 		}
@@ -161,14 +161,14 @@ public class NetworkTcpSocket : INetworkSocket
 			Log.Error(Logger, "NetworkTcpSocket::EndReceiveData : BufferOverflowException: " + ex.StackTrace);
 			Close(NetDisconnectReason.SocketError);
 		}
-		catch (System.Threading.ThreadAbortException ex2)
+		catch (System.Threading.ThreadAbortException ex)
 		{
-			Log.Info(Logger, "NetworkTcpSocket::EndReceiveData : Receive thread finished " + ex2.Message);
+			Log.Info(Logger, "NetworkTcpSocket::EndReceiveData : Receive thread finished " + ex.Message);
 			Close(NetDisconnectReason.SocketError);
 		}
-		catch (Exception ex3)
+		catch (Exception ex)
 		{
-			Log.Warn(Logger, "NetworkTcpSocket::EndReceiveData : Exception in receive thread: " + ex3.Message + " " + ex3.StackTrace);
+			Log.Warn(Logger, "NetworkTcpSocket::EndReceiveData : Exception in receive thread: " + ex.Message + " " + ex.StackTrace);
 			Close(NetDisconnectReason.SocketError);
 		}
 	}
@@ -178,8 +178,8 @@ public class NetworkTcpSocket : INetworkSocket
 		Socket socket = (Socket)sendResult.AsyncState;
 		try
 		{
-			int num = socket.EndSend(sendResult);
-			if (num <= 0)
+			int bytesSent = socket.EndSend(sendResult);
+			if (bytesSent <= 0)
 			{
 				this.SocketError("bytes<=0 in OnSend");
 			}
@@ -200,16 +200,16 @@ public class NetworkTcpSocket : INetworkSocket
 		{
 			return false;
 		}
-		int num = _inputBuffer.PeekUShort();
-		if (_inputBuffer.Length < num)
+		int frameLength = _inputBuffer.PeekUShort();
+		if (_inputBuffer.Length < frameLength)
 		{
 			return false;
 		}
 		// Drops the two length bytes before copying the body.
 		_inputBuffer.Get();
 		_inputBuffer.Get();
-		int num2 = num - 2;
-		_inputBuffer.Get(_messageBuffer, num2);
+		int bodyLength = frameLength - 2;
+		_inputBuffer.Get(_messageBuffer, bodyLength);
         return ProcessPacketBuffer(_messageBuffer);
 	}
 
@@ -287,7 +287,7 @@ public class NetworkTcpSocket : INetworkSocket
     private readonly byte[] _messageBuffer = new byte[65535];
 
 	// packets buffer
-    private readonly byte[] _recvBuffer = new byte[65535];
+    private readonly byte[] _recvBuffer = new byte[MAX_RCV_SIZE];
 
 	/// <summary>
 	/// Holds eight times the largest possible frame, so several 64 KB reads can queue up before

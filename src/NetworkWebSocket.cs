@@ -11,7 +11,7 @@ public class NetworkWebSocket : INetworkSocket
     {
     }
 
-    public override void Connect(Network.ServerConfig cse)
+    public override void Connect(Network.ServerConfig server)
     {
         State.Value = NetState.ServerConnecting;
 
@@ -19,14 +19,14 @@ public class NetworkWebSocket : INetworkSocket
 
         // Only the secure address is used; if it is null the socket is never created and an error
         // is reported.
-        if (cse?.webSocketSecure == null)
+        if (server?.webSocketSecure == null)
         {
-            Log.Error(Logger, "Server wss address is null : " + cse);
+            Log.Error(Logger, "Server wss address is null : " + server);
             SocketError("Ws Address is null");
         }
         else
         {
-            ConnectImpl(cse.webSocketSecure);
+            ConnectImpl(server.webSocketSecure);
         }
     }
 
@@ -108,16 +108,16 @@ public class NetworkWebSocket : INetworkSocket
         ProcessPackets();
     }
 
-    public override bool SendPacket(INetOutPacket Packet)
+    public override bool SendPacket(INetOutPacket packet)
     {
         if (SocketConnected())
         {
             // The first Write runs only to measure the size, so the output buffer is allocated at
             // its exact length; Write must produce the same bytes on both passes.
             var psc = new PacketSizeCalculator();
-            Packet.Write(psc);
+            packet.Write(psc);
             var stream = new ByteArrayOutputStream(psc.PacketSize);
-            Packet.Write(stream);
+            packet.Write(stream);
             _socket.Send(stream.GetData());
             return true;
         }

@@ -12,7 +12,7 @@ public class RequestClanRatings : INetOutPacket
     {
         stream.WriteC(6);
         stream.WriteC(1);
-        stream.WriteD((int)myClanId);
+        stream.WriteD(myClanId);
         stream.WriteC((byte)type);
     }
 }

@@ -18,8 +18,8 @@ public class RequestEditClan : INetOutPacket
   /// </summary>
   public void Write(NetOutputStream stream)
   {
-    stream.WriteC((byte)5);
-    stream.WriteC((byte)12);
+    stream.WriteC(5);
+    stream.WriteC(12);
     stream.WriteC((byte)field);
     stream.WriteUTF8(newDesc);
   }

@@ -11,6 +11,6 @@ public class RequestRemoveClanMember : INetOutPacket
     {
         stream.WriteC(5);
         stream.WriteC(3);
-        stream.WriteD((int)playerId);
+        stream.WriteD(playerId);
     }
 }

@@ -4,8 +4,7 @@ public class RequestUnlinkAccount : INetOutPacket
 
     public static RequestUnlinkAccount MakeRequest(RequestLinkAccount.SocialType socialType)
     {
-        RequestUnlinkAccount result = new RequestUnlinkAccount(socialType);
-        return result;
+        return new RequestUnlinkAccount(socialType);
     }
 
     private RequestUnlinkAccount(RequestLinkAccount.SocialType socialType)

@@ -24,10 +24,10 @@ public static class ServersHolder {
     private static int _connectedRoom = -1;
     private static RoomType _connectedRoomType = RoomType.FFA;
 
-    public static void Refresh(Network.ServerListConfig c) {
-        if(c == null)
+    public static void Refresh(Network.ServerListConfig newConfig) {
+        if(newConfig == null)
             return;
-        config = c;
+        config = newConfig;
         roomByType.Clear();
         foreach (ClusterType clusterType in config.clusters.Keys) {
             if (!System.Enum.IsDefined(typeof(ClusterType), clusterType)) {

@@ -60,10 +60,8 @@ public class SettingsTwitterAccountUI : BaseSettingsAccountUI
     {
         SettingsAccountUI.ActivateProccessPanel(Legacy_TranslationManager.GetTranslation("@TW_Proccess_Unlink"));
 
-        AccountManager am = AccountManager.Instance;
-
         // Twitter signs out first, and the server unlink is sent only from the sign-out callback.
-        am.TwitterController.SignOut(delegate {
+        AccountManager.Instance.TwitterController.SignOut(delegate {
             AccountUnlinker accountUnlinker = new AccountUnlinker();
             accountUnlinker.LinkerCallback += delegate {
                 SettingsAccountUI.ActivateMainPanel();

@@ -1,4 +1,3 @@
-using System;
 using MiriZa.SDK.Localization;
 using UnityEngine;
 
@@ -30,17 +29,17 @@ public class SettingsVKAccountUI : BaseSettingsAccountUI
 					if (AccountManager.Instance.VKController.IsVKUserAuthenticated())
 					{
 						AccountLinker accountLinker = new AccountLinker();
-						accountLinker.LinkerSuccessCallback = (Action)Delegate.Combine(accountLinker.LinkerSuccessCallback, (Action)delegate
+						accountLinker.LinkerSuccessCallback += delegate
 						{
 							SettingsAccountUI.ActivateMainPanel();
-						});
+						};
 						// On cancel, sign out of the social account, so it is not left signed in
 						// without a link.
-						accountLinker.LinkerCanceledCallback = (Action)Delegate.Combine(accountLinker.LinkerCanceledCallback, (Action)delegate
+						accountLinker.LinkerCanceledCallback += delegate
 						{
 							GetAccountController().SignOut();
 							SettingsAccountUI.ActivateMainPanel();
-						});
+						};
 						accountLinker.ProccessAccountLink(RequestLinkAccount.SocialType.SOCIAL_VK, AccountManager.Instance.VKController.GetUserId(), AccountManager.Instance.VKController.GetAccessToken(), AccountManager.Instance.VKController.GetUserName());
 					}
 					else
@@ -60,10 +59,10 @@ public class SettingsVKAccountUI : BaseSettingsAccountUI
 	{
 		SettingsAccountUI.ActivateProccessPanel(Legacy_TranslationManager.GetTranslation("@VK_Proccess_Unlink"));
 		AccountUnlinker accountUnlinker = new AccountUnlinker();
-		accountUnlinker.LinkerCallback = (Action)Delegate.Combine(accountUnlinker.LinkerCallback, (Action)delegate
+		accountUnlinker.LinkerCallback += delegate
 		{
 			SettingsAccountUI.ActivateMainPanel();
-		});
+		};
 		accountUnlinker.ProccessAccountUnlink(RequestLinkAccount.SocialType.SOCIAL_VK);
 	}
 }

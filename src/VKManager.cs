@@ -40,7 +40,7 @@ public class VKAccountController : IAccountController
     }
 
     public Action OnVKAuthenticateStatusChange = delegate { };
-    public Action<UserInfo, UserInfo> OnVKUserChange = delegate(UserInfo a, UserInfo b) { };
+    public Action<UserInfo, UserInfo> OnVKUserChange = delegate(UserInfo oldInfo, UserInfo newInfo) { };
 
     VKAccountController()
     {
@@ -91,14 +91,14 @@ public class VKAccountController : IAccountController
         if (!initVKUnity)
         {
             vkUnity.InitUnity(
-                (VKLoginState a) =>
+                (VKLoginState loginState) =>
                 {
                     initVKUnity = true;
                     
                     OnVKAuthenticateStatusChange();
                     callback();
                 },
-                (VKError a) =>
+                (VKError error) =>
                 {
                     OnVKAuthenticateStatusChange();
                     callback();
@@ -169,15 +169,15 @@ public class VKAccountController : IAccountController
                             {
                                 // The response is round-tripped through JSON text so it can be
                                 // mapped onto a typed object.
-                                var var = JsonMapper.ToObject<VKResponseObject>(response.json.ToJson());
+                                var usersResponse = JsonMapper.ToObject<VKResponseObject>(response.json.ToJson());
                                 Debug.Log("vkUnity.DoUsersGetRequest -> json : " + response.json.ToJson());
                                 // An empty user list leaves userInfo as it was, but callback still
                                 // runs.
-                                if (var.response.Count > 0)
+                                if (usersResponse.response.Count > 0)
                                 {
-                                    var fisrtName = var.response[0]["first_name"].ToString();
-                                    var lastName = var.response[0]["last_name"].ToString();
-                                    TryUpdateUserInfo(fisrtName + " " + lastName);
+                                    var firstName = usersResponse.response[0]["first_name"].ToString();
+                                    var lastName = usersResponse.response[0]["last_name"].ToString();
+                                    TryUpdateUserInfo(firstName + " " + lastName);
 
                                     OnVKAuthenticateStatusChange();
                                 }

@@ -1,24 +1,24 @@
 
 public class out_AuthLogin : INetOutPacket
 {
-    private readonly int playerId;
+    private readonly int key;
     private readonly int roomId;
     private readonly int roomType;
 
-    public out_AuthLogin(int playerId, int roomId, RoomType typ)
+    public out_AuthLogin(int key, int roomId, RoomType type)
     {
-        this.playerId = playerId;
+        this.key = key;
         this.roomId = roomId;
-        roomType = (int) typ;
+        roomType = (int) type;
     }
 
     public void Write(NetOutputStream stream)
     {
-        // The first field after the identifying bytes is the playerId passed in, which KeyPacket
+        // The first field after the identifying bytes is the key passed in, which KeyPacket
         // supplies from the int it reads.
         stream.WriteC(0);
         stream.WriteC(1);
-        stream.WriteD(playerId);
+        stream.WriteD(key);
         stream.WriteD(19);
         stream.WriteASCII(SettingsManager.currentAccessToken);
         stream.WriteD(roomId);

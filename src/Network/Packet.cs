@@ -1,4 +1,4 @@
-// Wire format shared by the client and the game-server stand-in:
+// Wire format shared by the client and the game server:
 // - frame: [u16 length LE, counts itself][group byte][id byte][payload]; inbound opcode = group | id << 8;
 // - integers little-endian: C = u8, H = i16, D = i32, Q = i64; F = float32, V2 = two float32;
 //   HF = IEEE half (System.Half), V2H = two halves;

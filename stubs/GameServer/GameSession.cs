@@ -29,7 +29,7 @@ namespace GameServer
             _stream = client.GetStream();
             _world = world;
             _server = server;
-            // Handlers run under World.Sync. Later groups (battle, shop, friends, clans) register here the same way.
+            // Handlers run under World.Sync.
             _handlers = new Dictionary<int, Action<WireReader>>
             {
                 [Op.AuthLogin] = OnAuthLogin,

@@ -112,7 +112,7 @@ namespace GameServer
         {
             var bytes = string.IsNullOrEmpty(value) ? Array.Empty<byte>() : encoding.GetBytes(value);
             var length = Math.Min(bytes.Length, ushort.MaxValue);
-            H((short) (ushort) length);
+            H(length);
             _data.Write(bytes, 0, length);
             return this;
         }

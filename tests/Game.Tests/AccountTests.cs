@@ -124,7 +124,7 @@ public class AccountTests
 
         public Socket(Red.RContainer container) : base(container) { }
         public override bool SocketConnected() => _open;
-        public override void Connect(Network.ServerConfig cse) { }
+        public override void Connect(Network.ServerConfig server) { }
 
         public override bool SendPacket(INetOutPacket packet)
         {

@@ -91,10 +91,10 @@ namespace Network.Models
             clanPerms = packet.clanPerms;
         }
 
-        public int GetSmileCount(MassSkin t)
+        public int GetSmileCount(MassSkin smile)
         {
-            if (t == MassSkin.Default) return 1;
-            return _smiles.GetOrDefault((int) t);
+            if (smile == MassSkin.Default) return 1;
+            return _smiles.GetOrDefault((int) smile);
         }
         public long GetSkinUnlockedTill(PlayerSkin skin)
         {

@@ -20,9 +20,9 @@ namespace MiriZa.SDK.Connectivity
         }
 
         /// <summary>
-        /// Also used as the name of the created GameObject.
+        /// The name of the created GameObject.
         /// </summary>
-        private const string Logger = "ConnectivityChecker";
+        private const string GameObjectName = "ConnectivityChecker";
         private const string IP = "8.8.8.8";
         private const string _logger = "Connectivity";
         private const float _maxPingCommandWaitTime = 9.0f;
@@ -40,16 +40,14 @@ namespace MiriZa.SDK.Connectivity
         /// </summary>
         public static void Init(Action<bool> stateChangedCallback = null)
         {
-            ConnectivityChecker instance = Instance;
-            instance._stateChangedCallback = stateChangedCallback;
+            Instance._stateChangedCallback = stateChangedCallback;
         }
         
         public static ConnectionState State
         {
             get
             {
-                ConnectionState state = Instance._state;
-                return state;
+                return Instance._state;
             }
         }
         
@@ -63,7 +61,7 @@ namespace MiriZa.SDK.Connectivity
             {
                 if (_instance != null) return _instance;
                 
-                GameObject go = new GameObject(Logger, typeof(ConnectivityChecker));
+                GameObject go = new GameObject(GameObjectName, typeof(ConnectivityChecker));
                 DontDestroyOnLoad(go);
                 _instance = go.GetComponent<ConnectivityChecker>();
                 return _instance;
@@ -110,9 +108,9 @@ namespace MiriZa.SDK.Connectivity
             float timePassed = 0;
             WaitForSecondsRealtime timeDelta = new WaitForSecondsRealtime(0.1f);
             
-            Ping p = new Ping(Environment.GetEnvironmentVariable("CONNECTIVITY_PING_IP") ?? IP);
+            Ping ping = new Ping(Environment.GetEnvironmentVariable("CONNECTIVITY_PING_IP") ?? IP);
             bool timeout = false;
-            while (!p.isDone)
+            while (!ping.isDone)
             {
                 timePassed += 0.1f;
                 if (timePassed < _maxPingCommandWaitTime)
@@ -120,12 +118,12 @@ namespace MiriZa.SDK.Connectivity
                 else
                 {
                     timeout = true;
-                    p.DestroyPing();
+                    ping.DestroyPing();
                     break;
                 }
             }
             // A round trip counts only if it reported a time between 1 and 9999 ms.
-            bool haveConnection = !timeout && p.time > 0 && p.time < 10000;
+            bool haveConnection = !timeout && ping.time > 0 && ping.time < 10000;
 
             if (haveConnection)
             {
