@@ -47,13 +47,13 @@ public class BacteriaActor
     /// <summary>
     /// Uses the larger axis gap rather than Euclidean distance, with a floor of 0.01.
     /// </summary>
-    public float MyMaxDistance(Vector3 mass)
+    public float MyMaxDistance(Vector3 massCenter)
     {
         float maxDistance = 0.01f;
         foreach (var part in _cells)
         {
-            float dx = Mathf.Abs(mass.x - part.transform.position.x);
-            float dy = Mathf.Abs(mass.y - part.transform.position.y);
+            float dx = Mathf.Abs(massCenter.x - part.transform.position.x);
+            float dy = Mathf.Abs(massCenter.y - part.transform.position.y);
             float distance = Mathf.Max(dy, dx);
             maxDistance = Mathf.Max(maxDistance, distance);
         }
@@ -80,8 +80,8 @@ public class BacteriaActor
             _myCount = _cells.Count;
             _myMass = sumMass;
             _sumRadius = Mathf.Sqrt(sumMass / Mathf.PI);
-            var velScale = 1f + Mathf.InverseLerp(1, 10, _cells.Count) * 0.2f;
-            _sumRadius *= velScale;
+            var countScale = 1f + Mathf.InverseLerp(1, 10, _cells.Count) * 0.2f;
+            _sumRadius *= countScale;
         }
 
         return _sumRadius;

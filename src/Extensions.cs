@@ -33,9 +33,9 @@ public static class Extensions
         Vector2 worldSize = render.sprite.GetWorldSize();
         worldSize *= render.sprite.pixelsPerUnit;
         Vector2 pivot = render.sprite.pivot;
-        Vector2 perspectivePivot = new Vector2(pivot.x / worldSize.x, pivot.y / worldSize.y);
+        Vector2 percentPivot = new Vector2(pivot.x / worldSize.x, pivot.y / worldSize.y);
 
-        return perspectivePivot;
+        return percentPivot;
     }
     
     public static Vector2 GetPercentPivot(this Image image)
@@ -43,8 +43,8 @@ public static class Extensions
         var size = image.rectTransform.sizeDelta;
         size *= image.pixelsPerUnit;
         Vector2 pivot = image.sprite.pivot;
-        Vector2 perspectivePivot = new Vector2(pivot.x / size.x, pivot.y / size.y);
+        Vector2 percentPivot = new Vector2(pivot.x / size.x, pivot.y / size.y);
 
-        return perspectivePivot;
+        return percentPivot;
     }
 }

@@ -56,8 +56,8 @@ public class FoodManager : EventBehaviour
 
 	private void Bind()
 	{
-		var resolver = App.Common.Resolve<CSettings>();
-		_batterySaving = resolver.BatterySaving
+		var settings = App.Common.Resolve<CSettings>();
+		_batterySaving = settings.BatterySaving
 			.Select(BatterySavingHelper.IsFoodEffectsEnabled)
 			.Subscribe(effectsEnabled => _effectsEnabled = effectsEnabled);
 	}
@@ -142,8 +142,7 @@ public class FoodManager : EventBehaviour
 		for (var i = _tickableFood.Count - 1; i >= 0; i--)
 		{
 			Food food = _tickableFood[i];
-			bool result = food.Tick(deltaTime);
-			if (result)
+			if (food.Tick(deltaTime))
 				_tickableFood.RemoveAt(i);
 		}
 	}
@@ -229,8 +228,8 @@ public class FoodManager : EventBehaviour
 		_foodToSpawn.Clear();
 		_foodOnServer.Clear();
 		// Keeps the sector lists for reuse and only empties them.
-		foreach (List<Food> l in _sectoredFood.Values)
-			l.Clear();
+		foreach (List<Food> sector in _sectoredFood.Values)
+			sector.Clear();
 	}
 
 

@@ -128,8 +128,8 @@ public class GameBoard : EventBehaviour
         _inputManager.SplitCommand.Subscribe(_ => Split());
         _inputManager.ShootCommand.Subscribe(_ => ShootMass());
 
-        var _emoticons = await App.Common.ResolveAsync<CEmoticonsPanel>();
-        _emoticons.Selected.Subscribe(s => _selectedSmile = s);
+        var emoticons = await App.Common.ResolveAsync<CEmoticonsPanel>();
+        emoticons.Selected.Subscribe(s => _selectedSmile = s);
         
     }
 
@@ -150,7 +150,7 @@ public class GameBoard : EventBehaviour
     private async void _Start()
     {
         StartCoroutine(VelocitySender());
-        StartCoroutine(RefreshPlayerVisiblity());
+        StartCoroutine(RefreshPlayerVisibility());
         StartCoroutine(SortingOrderRefresher());
         StartCoroutine(PlayersOrderRefresher());
         NetworkManager.Instance.AddPacketHook(ProcessNetPacket);
@@ -164,8 +164,8 @@ public class GameBoard : EventBehaviour
 
         // Pooled objects go back to their pools before the maps are cleared, otherwise they would
         // stay active with no references left.
-        foreach (var key in _objects.Values)
-            key.ReturnToPool();
+        foreach (var cell in _objects.Values)
+            cell.ReturnToPool();
         _players.Clear();
         _playersSortedByMass.Clear();
         _objects.Clear();
@@ -235,7 +235,7 @@ public class GameBoard : EventBehaviour
         return _players[_myPlayerId].Team == _players[friendId].Team;
     }
 
-    private IEnumerator RefreshPlayerVisiblity()
+    private IEnumerator RefreshPlayerVisibility()
     {
         while (true)
         {
@@ -243,9 +243,8 @@ public class GameBoard : EventBehaviour
             // only if at least one of their cells is visible.
             foreach (var player in _players)
                 player.Value.IsVisible = false;
-            foreach (var value in _playersCells.Values)
+            foreach (var cell in _playersCells.Values)
             {
-                var cell = value;
                 if (cell.IsVisible())
                 {
                     if (_players.ContainsKey(cell.OwnerId))
@@ -292,11 +291,11 @@ public class GameBoard : EventBehaviour
                 {
                     _actor.ClearCells();
                     _mySpectatePlayerId = player.Id;
-                    foreach (var value in _playersCells.Values)
+                    foreach (var cell in _playersCells.Values)
                     {
-                        if (value.OwnerId != _mySpectatePlayerId)
+                        if (cell.OwnerId != _mySpectatePlayerId)
                             continue;
-                        _actor.AddCell(value);
+                        _actor.AddCell(cell);
                     }
                 }
             }
@@ -355,9 +354,8 @@ public class GameBoard : EventBehaviour
 
                 // Cells whose owner is not a known player are skipped, so their mass counts toward
                 // no team.
-                foreach (var value in _playersCells.Values)
+                foreach (var cell in _playersCells.Values)
                 {
-                    var cell = value;
                     if (!_players.ContainsKey(cell.OwnerId)) continue;
                     Player player = _players[cell.OwnerId];
                     player.AddCellToCalculator(cell);
@@ -449,17 +447,17 @@ public class GameBoard : EventBehaviour
         {
             // Result codes: 0 means success and stores the player id, 1 means the client version
             // is rejected, and 2 is only logged. Any other value is ignored.
-            case 0:
+            case AuthLoginResult.RESULT_OK:
                 PurchaseManager.Instance.SyncNonConsumable();
                 _myPlayerId = packet.playerId;
                 Debug.Log("Player ID: " + _myPlayerId);
                 break;
-            case 1:
+            case AuthLoginResult.RESULT_WRONG_VERSION:
                 GameStartPanel.instance.SetTitle("Client outdated, Please update!");
                 _networkManager.UpdateRequired.Execute();
                 Debug.LogError("Wrong version");
                 break;
-            case 2:
+            case AuthLoginResult.RESULT_UNKNOWN_ERROR:
                 Debug.Log("Unknown error");
                 break;
         }
@@ -638,11 +636,10 @@ public class GameBoard : EventBehaviour
         foreach (var mass in packet.masses)
         {
             if (!_objects.ContainsKey(mass.Key)) continue;
-            ICell c = _objects[mass.Key];
-            int val2 = mass.Value;
+            ICell cell = _objects[mass.Key];
             // The server sends absolute mass, and it is turned into a delta. Example: current 120,
             // new 150 gives AddMass(30).
-            c.AddMass(val2 - c.Mass);
+            cell.AddMass(mass.Value - cell.Mass);
         }
     }
 
@@ -652,8 +649,7 @@ public class GameBoard : EventBehaviour
         {
             // Food is tried first. An id found in both stores is logged and then also removed from
             // _objects.
-            bool hadIt = FoodManager.Instance.Remove(key);
-            if (hadIt)
+            if (FoodManager.Instance.Remove(key))
             {
                 if (_objects.ContainsKey(key))
                     Log.Error(Logger, $"FoodManager and _objects contains one object: {key}");
@@ -669,53 +665,53 @@ public class GameBoard : EventBehaviour
                 continue;
             }
 
-            ICell _obj = _objects[key];
+            ICell cell = _objects[key];
             _objects.Remove(key);
-            if (_obj is PlayerController)
+            if (cell is PlayerController)
             {
-                PlayerController playerCell = (PlayerController) _obj;
+                PlayerController playerCell = (PlayerController) cell;
 
                 // Checked before removal so that camera tracking doesn't hold a dead cell.
                 if (playerCell.isMe || playerCell.isMyspectateTarget)
                     _actor.RemoveCell(playerCell);
 
-                _playersCells.Remove(_obj.ObjectId);
+                _playersCells.Remove(cell.ObjectId);
                 // Other player cells drop the removed cell from their neighbour lists so they
                 // don't keep referencing it after it is destroyed.
-                foreach (PlayerController pcPlayerController in _playersCells.Values)
+                foreach (PlayerController otherCell in _playersCells.Values)
                 {
-                    pcPlayerController.RemoveNeighbour(playerCell);
+                    otherCell.RemoveNeighbour(playerCell);
                 }
             }
-            else if (_obj is VirusController)
+            else if (cell is VirusController)
             {
-                VirusController viruCell = (VirusController) _obj;
-                _virusCells.Remove(_obj.ObjectId);
+                VirusController virusCell = (VirusController) cell;
+                _virusCells.Remove(cell.ObjectId);
                 foreach (PlayerController playerController in _playersCells.Values)
                 {
-                    playerController.RemoveNeighbour(viruCell);
+                    playerController.RemoveNeighbour(virusCell);
                 }
             }
-            else if (_obj is MassController) { }
+            else if (cell is MassController) { }
 
-            _obj.HideAndDestroy();
+            cell.HideAndDestroy();
         }
     }
 
     private void CoinsGained(CoinsGained packet)
     {
         int id = packet.blobId;
-        int val = packet.coinsGained;
+        int coinsGained = packet.coinsGained;
         // If no known blob is involved or no coins were gained, only the balance is synced and no
         // coin effect plays.
-        if (!_playersCells.ContainsKey(id) || val <= 0)
+        if (!_playersCells.ContainsKey(id) || coinsGained <= 0)
         {
             accInfo.coins = packet.balance;
             return;
         }
 
         PlayerController pc = _playersCells[id];
-        CoinsManager.AddCoins(val, pc.transform.position);
+        CoinsManager.AddCoins(coinsGained, pc.transform.position);
     }
 
     private void ShopInfo(ShopInfo packet)

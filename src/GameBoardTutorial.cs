@@ -276,19 +276,19 @@ public class GameBoardTutorial : MonoBehaviour
     /// <summary>
     /// A true flag means that cell was consumed and must be skipped for the rest of the frame.
     /// </summary>
-    private void OnMassCollision(PlayerController cell, MassController massObj, out bool v1, out bool v2)
+    private void OnMassCollision(PlayerController cell, MassController massObj, out bool consumed1, out bool consumed2)
     {
         if(_physics[massObj.ObjectId].InvincibleTime > 0f)
         {
-            v1 = v2 = false;
+            consumed1 = consumed2 = false;
             return;
         }
         
         ClearPhysics(massObj);
         cell.AddMass(massObj.Mass);
         massObj.HideAndDestroy(false);
-        v1 = false;
-        v2 = true;
+        consumed1 = false;
+        consumed2 = true;
         EatMassHandler.Invoke(cell);
     }
     
@@ -307,10 +307,10 @@ public class GameBoardTutorial : MonoBehaviour
         _physics.Add(controller.ObjectId, new PhysicsData());
     }
     
-    private void OnVirusCollision(PlayerController cell, VirusController virusObj, out bool v1, out bool v2)
+    private void OnVirusCollision(PlayerController cell, VirusController virusObj, out bool consumed1, out bool consumed2)
     {
-        v1 = false;
-        v2 = false;
+        consumed1 = false;
+        consumed2 = false;
         
         // Only cells heavier than 150 blow up.
         if (!EnableVirusBlow) return;
@@ -335,9 +335,9 @@ public class GameBoardTutorial : MonoBehaviour
             for (int i = 1; i < newCellsCount; i++)
             {
                 // Each piece gets a random direction at speed 30.
-                var inertity = dir.Rotate(Random.value * 360) * 30;
+                var inertia = dir.Rotate(Random.value * 360) * 30;
 
-                var newCell = MakeCell(calculatedMass, cell.Position, inertity, (PlayerSkinData)cell.GetSkin());
+                var newCell = MakeCell(calculatedMass, cell.Position, inertia, (PlayerSkinData)cell.GetSkin());
                 newCell.OwnerId = cell.OwnerId;
 
                 newSplitted.Add(newCell);
@@ -350,8 +350,8 @@ public class GameBoardTutorial : MonoBehaviour
             
             virusObj.HideAndDestroy(false);
 
-            v1 = false;
-            v2 = true;
+            consumed1 = false;
+            consumed2 = true;
         }
     }
 
@@ -377,30 +377,30 @@ public class GameBoardTutorial : MonoBehaviour
     /// <summary>
     /// Equal masses leave both cells untouched.
     /// </summary>
-    private void OnPlayerCollision(PlayerController cell1, PlayerController cell2, out bool v1, out bool v2)
+    private void OnPlayerCollision(PlayerController cell1, PlayerController cell2, out bool consumed1, out bool consumed2)
     {
-        v1 = false;
-        v2 = false;
+        consumed1 = false;
+        consumed2 = false;
 
         if (cell1.Mass > cell2.Mass)
         {
             DoNomNom(cell1, cell2);
-            v1 = false;
-            v2 = true;
+            consumed1 = false;
+            consumed2 = true;
         }
         else if (cell2.Mass > cell1.Mass)
         {
             DoNomNom(cell2, cell1);
-            v1 = true;
-            v2 = false;
+            consumed1 = true;
+            consumed2 = false;
         }
     }
-    private void OnVirusMassCollision(VirusController virusObj, MassController massObj, out bool v1, out bool v2)
+    private void OnVirusMassCollision(VirusController virusObj, MassController massObj, out bool consumed1, out bool consumed2)
     {
         virusObj.AddMass(massObj.Mass);
 
-        v1 = false;
-        v2 = true;
+        consumed1 = false;
+        consumed2 = true;
         
         // At 150 or more the virus halves: 150 becomes 75 plus a new 75-mass virus sent along the
         // mass's travel direction at 50.
@@ -422,25 +422,25 @@ public class GameBoardTutorial : MonoBehaviour
     
     /// <summary>
     /// Puts the player first, or the virus for virus-mass pairs. Out flags are swapped with the
-    /// arguments so v1 still refers to cell1. Unlisted pairs do nothing.
+    /// arguments so consumed1 still refers to cell1. Unlisted pairs do nothing.
     /// </summary>
-    private void OnCollision(ICell cell1, ICell cell2, out bool v1, out bool v2)
+    private void OnCollision(ICell cell1, ICell cell2, out bool consumed1, out bool consumed2)
     {
         if (cell1 is PlayerController)
         {
             if (cell2 is MassController)
             {
-                OnMassCollision((PlayerController) cell1, (MassController) cell2, out v1, out v2);
+                OnMassCollision((PlayerController) cell1, (MassController) cell2, out consumed1, out consumed2);
                 return;
             }
             else if (cell2 is VirusController)
             {
-                OnVirusCollision((PlayerController) cell1, (VirusController)cell2, out v1, out v2);
+                OnVirusCollision((PlayerController) cell1, (VirusController)cell2, out consumed1, out consumed2);
                 return;
             }
             else if (cell2 is PlayerController)
             {
-                OnPlayerCollision((PlayerController) cell1, (PlayerController) cell2,out v1, out v2);
+                OnPlayerCollision((PlayerController) cell1, (PlayerController) cell2,out consumed1, out consumed2);
                 return;
             }
         }
@@ -448,12 +448,12 @@ public class GameBoardTutorial : MonoBehaviour
         {
             if (cell1 is MassController)
             {
-                OnMassCollision((PlayerController) cell2, (MassController) cell1, out v2, out v1);
+                OnMassCollision((PlayerController) cell2, (MassController) cell1, out consumed2, out consumed1);
                 return;
             }
             else if (cell1 is VirusController)
             {
-                OnVirusCollision((PlayerController) cell2, (VirusController)cell1, out v2, out v1);
+                OnVirusCollision((PlayerController) cell2, (VirusController)cell1, out consumed2, out consumed1);
                 return;
             }
         }
@@ -461,7 +461,7 @@ public class GameBoardTutorial : MonoBehaviour
         {
             if (cell2 is VirusController)
             {
-                OnVirusMassCollision((VirusController) cell2, (MassController) cell1, out v2, out v1);
+                OnVirusMassCollision((VirusController) cell2, (MassController) cell1, out consumed2, out consumed1);
                 return;
             }
         }
@@ -469,13 +469,13 @@ public class GameBoardTutorial : MonoBehaviour
         {
             if (cell1 is VirusController)
             {
-                OnVirusMassCollision((VirusController) cell1, (MassController) cell2, out v1, out v2);
+                OnVirusMassCollision((VirusController) cell1, (MassController) cell2, out consumed1, out consumed2);
                 return;
             }
         }
 
-        v1 = false;
-        v2 = false;
+        consumed1 = false;
+        consumed2 = false;
     }
 
     public VirusController MakeVirus(int mass, Vector2 pos, Vector2 inertia)
@@ -693,18 +693,18 @@ public class GameBoardTutorial : MonoBehaviour
                 // radii 2 and 3 collide below 4.
                 if (dif.magnitude / (r + r2) < 0.8f)
                 {
-                    bool v1 = false;
-                    bool v2 = false;
-                    OnCollision(cell1, cell2, out v1, out v2);
+                    bool consumed1 = false;
+                    bool consumed2 = false;
+                    OnCollision(cell1, cell2, out consumed1, out consumed2);
 
-                    if (v1)
+                    if (consumed1)
                     {
                         _ignored.Add(cell1);
                         // A consumed cell1 can't collide any further.
                         break;
                     }
                     
-                    if (v2)
+                    if (consumed2)
                     {
                         _ignored.Add(cell2);
                     }

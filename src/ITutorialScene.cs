@@ -21,9 +21,9 @@ public abstract class ITutorialScene : MonoBehaviour {
 
         FinishCallback = finishCallback;
         GameBoardTutorial = GameBoardTutorial.Instance;
-        var b = _gameControls.Target;
-        _joystickGO = ((GameObject) b).GetComponentInChildren<Joystick>().gameObject;
-        _splitButtonGO = ((GameObject) b).GetComponentInChildren<SplitButton>().gameObject;
+        var controls = _gameControls.Target;
+        _joystickGO = ((GameObject) controls).GetComponentInChildren<Joystick>().gameObject;
+        _splitButtonGO = ((GameObject) controls).GetComponentInChildren<SplitButton>().gameObject;
     }
 
     protected void Skip() {

@@ -53,9 +53,7 @@ public class LayerChanger
     {
         foreach (var item in layerSave)
         {
-            GameObject key = item.Key;
-            int value = item.Value;
-            key.layer = value;
+            item.Key.layer = item.Value;
         }
         // Clearing lets the same changer be reused for the next set and restore.
         layerSave.Clear();

@@ -171,7 +171,7 @@ public class MarkerManager : MonoBehaviour
 
     private Vector2 ConvertScreenToRect(Vector2 pos)
     {
-        RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRoot, pos, UICamera, out var sp);
-        return sp;
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRoot, pos, UICamera, out var localPoint);
+        return localPoint;
     }
 }

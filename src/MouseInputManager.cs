@@ -138,11 +138,11 @@ public class MouseInputManager : MonoBehaviour {
         _qPressed = Input.GetKey(KeyCode.Q);
     }
 
-    public void EnableSplitEvents(bool b) {
-        enableSplitEventsFlag = b;
+    public void EnableSplitEvents(bool enable) {
+        enableSplitEventsFlag = enable;
     }
 
-    public void EnableShootEvents(bool b) {
-        enableShootEventsFlag = b;
+    public void EnableShootEvents(bool enable) {
+        enableShootEventsFlag = enable;
     }
 }

@@ -137,19 +137,19 @@ public class SettingsManager
 	{
 		get
 		{
-			string @string = PlayerPrefs.GetString(UUID_KEY, null);
-			if (!string.IsNullOrEmpty(@string))
+			string deviceId = PlayerPrefs.GetString(UUID_KEY, null);
+			if (!string.IsNullOrEmpty(deviceId))
 			{
-				return @string;
+				return deviceId;
 			}
-			@string = SystemInfo.deviceUniqueIdentifier;
-			if (Application.platform == RuntimePlatform.WebGLPlayer || string.IsNullOrEmpty(@string))
+			deviceId = SystemInfo.deviceUniqueIdentifier;
+			if (Application.platform == RuntimePlatform.WebGLPlayer || string.IsNullOrEmpty(deviceId))
 			{
-				@string = Guid.NewGuid().ToString();
+				deviceId = Guid.NewGuid().ToString();
 			}
-			PlayerPrefs.SetString(UUID_KEY, @string);
+			PlayerPrefs.SetString(UUID_KEY, deviceId);
 			PlayerPrefs.Save();
-			return @string;
+			return deviceId;
 		}
 	}
 

@@ -37,12 +37,12 @@ public class TutorialFinger : MonoBehaviour
         _rt = GetComponent<RectTransform>();
 
         // Unity orders the corners bottom-left, top-left, top-right, bottom-right. Only the larger
-        // side is kept, so the width and height labels do not matter.
+        // side is kept.
         Vector3[] worldCorner = new Vector3[4];
         _rt.GetWorldCorners(worldCorner);
 
-        var width = Mathf.Abs(worldCorner[0].y - worldCorner[1].y);
-        var height = Mathf.Abs(worldCorner[0].x - worldCorner[3].x);
+        var height = Mathf.Abs(worldCorner[0].y - worldCorner[1].y);
+        var width = Mathf.Abs(worldCorner[0].x - worldCorner[3].x);
         _maxDimension = Mathf.Max(width, height);
     }
 

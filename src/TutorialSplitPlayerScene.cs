@@ -89,17 +89,17 @@ public class TutorialSplitPlayerScene : ITutorialScene
     private void OnTouchManagerDoubleClick(Vector2 worldPoint)
     {
         Vector2 me = GameBoardTutorial.Me.MassCenter().ToVector2();
-        Vector2 doubleClick = worldPoint - me;
-        doubleClick.Normalize();
+        Vector2 clickDirection = worldPoint - me;
+        clickDirection.Normalize();
 
-        Vector2 other1 = _otherBacteria.MassCenter().ToVector2() - me;
-        other1.Normalize();
+        Vector2 otherDirection = _otherBacteria.MassCenter().ToVector2() - me;
+        otherDirection.Normalize();
 
-        float angle1 = Vector2.Angle(doubleClick, other1);
+        float angle = Vector2.Angle(clickDirection, otherDirection);
 
         // Example: tapping at (20, 3) from the origin gives about 8.5 degrees and splits; tapping
         // at (20, 5) gives about 14 degrees and only warns.
-        if (angle1 < 10)
+        if (angle < 10)
         {
             // Disposed first so further taps cannot split a second time during this step.
             _splitDisposable.Dispose();

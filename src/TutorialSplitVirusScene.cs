@@ -96,17 +96,17 @@ public class TutorialSplitVirusScene : ITutorialScene
                                    .Subscribe(_ => OnTouchManagerDoubleClick(InputManager.ShootSplitWorldPoint.Value));
   }
 
-  private void OnTouchManagerDoubleClick(Vector2 _worldPoint)
+  private void OnTouchManagerDoubleClick(Vector2 worldPoint)
   {
     var myPosition = GameBoardTutorial.Me.MassCenter().ToVector2();
 
-    Vector2 newVec = (_worldPoint - myPosition);
-    newVec.Normalize();
+    Vector2 shotDirection = (worldPoint - myPosition);
+    shotDirection.Normalize();
 
     Vector2 virusVec = (virus.transform.position.ToVector2() - myPosition);
     virusVec.Normalize();
 
-    var ang = Vector2.Angle(newVec, virusVec);
+    var ang = Vector2.Angle(shotDirection, virusVec);
 
     // A shot only counts when aimed within 12 degrees of the direction to the virus. Otherwise a
     // warning shows at the tap point.
@@ -116,7 +116,7 @@ public class TutorialSplitVirusScene : ITutorialScene
       // Only the first 4 aimed shots are forwarded. Later aimed taps still raise the count but
       // shoot nothing.
       if (shootMassCount <= 4)
-        GameBoardTutorial.OnShoot(_worldPoint);
+        GameBoardTutorial.OnShoot(worldPoint);
     }
     else
       TutorialClickWarning.Instance.Show(InputManager.ShootSplitWorldPoint.Value);

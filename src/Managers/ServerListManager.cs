@@ -68,7 +68,7 @@ namespace Managers
 
         private void Start()
         {
-            _address = new Uri((Environment.GetEnvironmentVariable("SERVER_LIST_URL") ?? "https://game.example/serverlist.php") + $"?bundleCode={19}" +
+            _address = new Uri((Environment.GetEnvironmentVariable("SERVER_LIST_URL") ?? "https://game.example/serverlist.php") + $"?bundleCode={Config.BUNDLE_CODE}" +
                                $"&platform={Application.platform}" + $"&version={CurrentBundleVersion.version}");
             // Subscriptions are made before polling starts, so no state sent by the poll is
             // missed.

@@ -186,8 +186,7 @@ namespace Managers
         public static Texture2D GetTexture(PlayerSkinData skin)
         {
             var item = GetSkinResource(skin.Skin);
-            var sprite = item.WorldSprite(skin.MaterialId);
-            return sprite;
+            return item.WorldSprite(skin.MaterialId);
         }
 
         public static Color GetNickColor(int skinId)

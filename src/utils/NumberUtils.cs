@@ -13,15 +13,15 @@ namespace utils
       num = num / 1000;
       if (num < 500000)
       {
-        return string.Format("{0:F2}K", (float)(num / 10L / 100f));
+        return string.Format("{0:F2}K", num / 10L / 100f);
       }
       if (num < 500000000)
       {
-        return string.Format("{0:F2}M", (float)(num / 10_000L / 100f));
+        return string.Format("{0:F2}M", num / 10_000L / 100f);
       }
       else
       {
-        return string.Format("{0:F2}G", (float)(num / 10_000_000L / 100f));
+        return string.Format("{0:F2}G", num / 10_000_000L / 100f);
       }
     }
   }

@@ -27,9 +27,9 @@ namespace Battle.CellsControllers
             _nextDeformationDelay = UnityEngine.Random.Range(0f, 1f);
             if (_collider != null) {
                 _collider.radius = _radius;
-                var enabled = BatterySavingHelper.IsDeformationEnabled(SettingsManager.Reactive.BatterySaving.Value);
-                _collider.enabled = enabled;
-                if (!enabled) {
+                var deformationEnabled = BatterySavingHelper.IsDeformationEnabled(SettingsManager.Reactive.BatterySaving.Value);
+                _collider.enabled = deformationEnabled;
+                if (!deformationEnabled) {
                     _vertsCurrent.Clear();
                     _vertsMoveInfo = null;
                 }
@@ -39,8 +39,8 @@ namespace Battle.CellsControllers
         protected override void Awake() {
             base.Awake();
             _meshFilter = _cellGraphics.GetComponent<MeshFilter>();
-            var enabled = BatterySavingHelper.IsDeformationEnabled(SettingsManager.Reactive.BatterySaving.Value);
-            if (!enabled) return;
+            var deformationEnabled = BatterySavingHelper.IsDeformationEnabled(SettingsManager.Reactive.BatterySaving.Value);
+            if (!deformationEnabled) return;
             _vertsCurrent.AddRange(_meshFilter.mesh.vertices);
             VertMoveInfo prevInfo = null;
             _vertsMoveInfo = new VertMoveInfo[_meshFilter.mesh.vertices.Length - 1];
@@ -72,9 +72,9 @@ namespace Battle.CellsControllers
             ColliderUpdateTask();
         }
 
-        public void RemoveNeighbour(DeformableController pc) {
+        public void RemoveNeighbour(DeformableController neighbour) {
             // Neighbours are keyed by their collider's id, as OnTriggerEnter2D adds them.
-            if (pc._collider != null) _collideWith.Remove(pc._collider.GetInstanceID());
+            if (neighbour._collider != null) _collideWith.Remove(neighbour._collider.GetInstanceID());
         }
 
         private void SyncDeformation(float dt) {
@@ -87,8 +87,7 @@ namespace Battle.CellsControllers
             if(!CameraWorldRaycaster.IsDeformationVisible(this) || !_cellGraphics.isVisible)
                 return;
             CleanCollidersList();
-            bool needUpdate = HandleDeformation(0.065f);
-            if (needUpdate)
+            if (HandleDeformation(Config.DEFORMATION_CALCULATION_DELAY))
                 _meshFilter.mesh.SetVertices(_vertsCurrent);
         }
 
@@ -113,8 +112,8 @@ namespace Battle.CellsControllers
                 }
             }
             if (_toRemoveFromCollideWith.Count > 0) {
-                foreach (var kp in _toRemoveFromCollideWith)
-                    _collideWith.Remove(kp);
+                foreach (var id in _toRemoveFromCollideWith)
+                    _collideWith.Remove(id);
                 _toRemoveFromCollideWith.Clear();
             }
         }

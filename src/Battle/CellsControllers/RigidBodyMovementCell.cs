@@ -107,12 +107,11 @@ namespace Battle.CellsControllers
                 // times the whole remaining gap per second. At dt = 0.02 with a gap of 1, the step
                 // takes 0.04 and adds a speed of 3.
                 var lerpK = dt * 2;
-                var tmp = Vector2.Lerp(Vector2.zero, _serverPositionDifference, lerpK);
-                _serverPositionDifference -= tmp;
-                 var correctedVelocity = new Vector2(
-                     _inertiaAndVelocity.x + tmp.x * 3f / lerpK, 
-                     _inertiaAndVelocity.y + tmp.y * 3f / lerpK);
-                 _inertiaAndVelocity = correctedVelocity;
+                var closedGap = Vector2.Lerp(Vector2.zero, _serverPositionDifference, lerpK);
+                _serverPositionDifference -= closedGap;
+                 _inertiaAndVelocity = new Vector2(
+                     _inertiaAndVelocity.x + closedGap.x * 3f / lerpK, 
+                     _inertiaAndVelocity.y + closedGap.y * 3f / lerpK);
             }
  
             // Must run after the correction so that the clamp also covers the extra speed pushing
@@ -146,13 +145,13 @@ namespace Battle.CellsControllers
             SetMovement(data.Velocity, data.ServerPosition);
         }
 
-        public void SetMovement(Vector2 targetVelosity, Vector2 serverPosition)
+        public void SetMovement(Vector2 targetVelocity, Vector2 serverPosition)
         {
             _serverPosition = serverPosition;
             // The gap is measured from the position cached in the last Tick, not from the
             // rigidbody, so it can be up to one frame old.
             _serverPositionDifference = _serverPosition - _cachedPosition;
-            _targetVelocity = targetVelosity;
+            _targetVelocity = targetVelocity;
         }
 
         public virtual void Stop()
@@ -226,41 +225,41 @@ namespace Battle.CellsControllers
         {
             bool isMapBounds = false;
             var pos = _cachedPosition;
-            var minX = GameBoard.boardSize/2f;
+            var halfBoard = GameBoard.boardSize/2f;
             // The 0.1 margin catches the cell before it touches the edge. Only the part of the
             // speed pointing outward is removed, so the cell can still slide along the wall or
             // move back in.
-            if (pos.x < -minX + _radius + 0.1f)
+            if (pos.x < -halfBoard + _radius + 0.1f)
             {
                 if (_inertiaAndVelocity.x < 0)
                 {
                     _inertiaAndVelocity.x = 0;
-                    pos.x = -minX + _radius;
+                    pos.x = -halfBoard + _radius;
                     isMapBounds = true;
                 }
-            } else if (pos.x > minX - _radius - 0.1f)
+            } else if (pos.x > halfBoard - _radius - 0.1f)
             {
                 if (_inertiaAndVelocity.x > 0)
                 {
                     _inertiaAndVelocity.x = 0;
-                    pos.x = minX - _radius;
+                    pos.x = halfBoard - _radius;
                     isMapBounds = true;
                 }   
             }
 
-            if (pos.y < -minX + _radius + 0.1f)
+            if (pos.y < -halfBoard + _radius + 0.1f)
             {
                 if (_inertiaAndVelocity.y < 0)
                 {
                     _inertiaAndVelocity.y = 0;
-                    pos.y = -minX + _radius;
+                    pos.y = -halfBoard + _radius;
                     isMapBounds = true;
                 }   
-            } else if (pos.y > minX - _radius - 0.1f)
+            } else if (pos.y > halfBoard - _radius - 0.1f)
             {
                 if (_inertiaAndVelocity.y > 0)
                 {
-                    pos.y = minX - _radius;
+                    pos.y = halfBoard - _radius;
                     _inertiaAndVelocity.y = 0;
                     isMapBounds = true;
                 }
@@ -349,8 +348,7 @@ namespace Battle.CellsControllers
             
             // The cast requires a player skin, because any other skin type throws here.
             var playerSkin = (PlayerSkinData)skinData;
-            var t = SkinsManager.GetTexture(playerSkin);
-            _customCellRenderer.texture = t;
+            _customCellRenderer.texture = SkinsManager.GetTexture(playerSkin);
             _customCellRenderer.color = skinData.TextureColor;
             _skinData = skinData;
         }

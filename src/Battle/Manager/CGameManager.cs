@@ -51,11 +51,9 @@ namespace Battle.Manager
                     .ToReactiveProperty();
             }
 
-            var serverList = await App.Common.ResolveAsync<CServerListManager>();
-            var serverListManager = serverList;
+            var serverListManager = await App.Common.ResolveAsync<CServerListManager>();
 
-            var network = await App.Network.ResolveAsync<CNetworkManager>();
-            var networkManager = network;
+            var networkManager = await App.Network.ResolveAsync<CNetworkManager>();
 
             // Spectate can execute only in MenuConnected. Menu can execute only in Spectator or
             // BattleSession.

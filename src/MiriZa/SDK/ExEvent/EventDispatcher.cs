@@ -43,7 +43,7 @@ namespace ExEvent
         /// </summary>
         public static bool IsDestroyed => _isDestroyed;
 
-        public void RegisterMessageHandler(Type evt, bool onlyIfEnabled, object receiver, MethodInfo m)
+        public void RegisterMessageHandler(Type evt, bool onlyIfEnabled, object receiver, MethodInfo method)
         {
             if (!_handlers.TryGetValue(evt, out var list))
             {
@@ -54,16 +54,16 @@ namespace ExEvent
             // The same method of the same receiver is registered once per event type.
             foreach (var h in list)
             {
-                if (ReferenceEquals(h.Receiver, receiver) && h.Method == m) return;
+                if (ReferenceEquals(h.Receiver, receiver) && h.Method == method) return;
             }
 
-            list.Add(new Handler {Receiver = receiver, Method = m, OnlyIfEnabled = onlyIfEnabled});
+            list.Add(new Handler {Receiver = receiver, Method = method, OnlyIfEnabled = onlyIfEnabled});
         }
 
-        public void UnregisterMessageHandler(Type evt, object receiver, MethodInfo m)
+        public void UnregisterMessageHandler(Type evt, object receiver, MethodInfo method)
         {
             if (!_handlers.TryGetValue(evt, out var list)) return;
-            list.RemoveAll(h => ReferenceEquals(h.Receiver, receiver) && h.Method == m);
+            list.RemoveAll(h => ReferenceEquals(h.Receiver, receiver) && h.Method == method);
         }
 
         /// <summary>

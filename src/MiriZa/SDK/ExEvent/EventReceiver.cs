@@ -10,7 +10,7 @@ namespace ExEvent
     /// </summary>
     public abstract class OnDemandEventSubscriber : IDisposable
     {
-        private BindingFlags m_bingingFlags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+        private BindingFlags _bindingFlags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
 
         private bool _subscribed;
 
@@ -21,7 +21,7 @@ namespace ExEvent
         {
             _subscribed = true;
             
-            var methods = GetType().GetMethods(m_bingingFlags);
+            var methods = GetType().GetMethods(_bindingFlags);
 
             foreach (var method in methods)
             {
@@ -51,7 +51,7 @@ namespace ExEvent
             if (!_subscribed) return;
             _subscribed = false;
             
-            var methods = GetType().GetMethods(m_bingingFlags);
+            var methods = GetType().GetMethods(_bindingFlags);
 
             foreach (var method in methods)
             {

@@ -62,18 +62,18 @@ namespace MiriZa.SDK.Pooling
         /// </summary>
         public void Expand()
         {
-            var t = GameObject.Instantiate(_prefab, _transform);
-            var g = t.gameObject;
-            g.SetActive(false);
+            var instance = GameObject.Instantiate(_prefab, _transform);
+            var gameObject = instance.gameObject;
+            gameObject.SetActive(false);
 
             var entry = new PoolEntry<T>() 
             { 
                 Pool = this, 
-                Component = t, 
-                GameObject = g
+                Component = instance, 
+                GameObject = gameObject
             };
             
-            t.PoolEntry = entry;
+            instance.PoolEntry = entry;
             _objects.Enqueue(entry);
             _currentSize++;
             _generatedOverall++;
@@ -82,16 +82,16 @@ namespace MiriZa.SDK.Pooling
         /// <summary>
         /// An object that does not implement IPooled&lt;T&gt; is logged and left untouched.
         /// </summary>
-        public virtual void Return(IPooled c)
+        public virtual void Return(IPooled component)
         {
-            var entry = c as IPooled<T>;
-            if (entry == null)
+            var pooled = component as IPooled<T>;
+            if (pooled == null)
             {
                 Core.Log.Error("Trying to return object of invalid type");
                 return;
             }
 
-            Return(entry.PoolEntry);
+            Return(pooled.PoolEntry);
         }
         
         /// <summary>
@@ -127,15 +127,15 @@ namespace MiriZa.SDK.Pooling
             }
 
             _generatedOverall++;
-            T t = UnityEngine.Object.Instantiate(_prefab, _transform);
+            T instance = UnityEngine.Object.Instantiate(_prefab, _transform);
             PoolEntry<T> poolEntry = new PoolEntry<T>()
             {
                 Pool = this,
-                Component = t,
-                GameObject = t.gameObject
+                Component = instance,
+                GameObject = instance.gameObject
             };
 
-            t.PoolEntry = poolEntry;
+            instance.PoolEntry = poolEntry;
 
             if(setActive != poolEntry.GameObject.activeSelf)
                 poolEntry.GameObject.SetActive(setActive);

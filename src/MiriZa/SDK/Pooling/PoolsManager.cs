@@ -74,9 +74,9 @@ namespace MiriZa.SDK.Pooling
             return entry;
         }
 
-        public void Return<T>(T c) where T : Component, IPooled<T>
+        public void Return<T>(T component) where T : Component, IPooled<T>
         {
-            c.PoolEntry.Pool.Return(c);
+            component.PoolEntry.Pool.Return(component);
         }
         
         /// <summary>
@@ -102,7 +102,7 @@ namespace MiriZa.SDK.Pooling
         /// </summary>
         private IEnumerator CheckCachesFill()
         {
-            Stopwatch _cacheFillWatch = new Stopwatch();
+            Stopwatch cacheFillWatch = new Stopwatch();
 
             int loop = 0;
             while (true)
@@ -117,7 +117,7 @@ namespace MiriZa.SDK.Pooling
                 
                 yield return null;
 
-                _cacheFillWatch.Restart();
+                cacheFillWatch.Restart();
 
                 for (int i = 0; i < _pools.Length; i++)
                 {
@@ -130,10 +130,10 @@ namespace MiriZa.SDK.Pooling
 
                     // ElapsedMilliseconds is whole milliseconds. A 3.33 ms window therefore yields
                     // only once 4 ms have passed.
-                    if (_cacheFillWatch.ElapsedMilliseconds > _objectCreationWindow)
+                    if (cacheFillWatch.ElapsedMilliseconds > _objectCreationWindow)
                     {
                         yield return null;
-                        _cacheFillWatch.Restart();
+                        cacheFillWatch.Restart();
                     }
                 }
 
