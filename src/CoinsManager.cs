@@ -39,7 +39,7 @@ public class CoinsManager : MonoBehaviour
         }
     }
 
-    private void SpawnOne(Vector2 blobPosition) {
+    private void SpawnOne(Vector2 rectPosition) {
         if (_coins.Count == 0) {
             GameBoard.accInfo.coins++;
             return;
@@ -49,7 +49,7 @@ public class CoinsManager : MonoBehaviour
         coin.transform.localScale = Vector3.zero;
         coin.gameObject.SetActive(true);
         var rt = coin.GetComponent<RectTransform>();
-        rt.anchoredPosition = blobPosition;
+        rt.anchoredPosition = rectPosition;
         float delay = Random.Range(0f, 0.5f);
         coin.transform.DOScale(Vector3.one, 0.1f).SetDelay(delay).SetEase(Ease.Linear);
         coin.transform.DOMove(_coinsTarget.position, 0.3f, false).SetDelay(0.1f + delay).SetEase(Ease.InSine).OnComplete(() => {

@@ -92,13 +92,13 @@ public class EmoticonPanel : MonoBehaviour
         }
     }
 
-    void OnSkinSelected(EmoticonIcon ei)
+    void OnSkinSelected(EmoticonIcon icon)
     {
-        _contract.Selected.Value = ei.Skin;
+        _contract.Selected.Value = icon.Skin;
 
         // The frame moves under the clicked icon as its first child, so it draws behind the icon,
         // centred on it.
-        _selectFrame.transform.SetParent(ei.transform);
+        _selectFrame.transform.SetParent(icon.transform);
         _selectFrame.transform.SetAsFirstSibling();
         _selectFrame.transform.localPosition = Vector3.zero;
     }

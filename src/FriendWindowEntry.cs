@@ -96,8 +96,7 @@ public class FriendWindowEntry : MonoBehaviour
         _nickText.text = fe.lastName;
         Level = fe.level;
         // Negative last-seen values are clamped to zero before formatting.
-        var time = TimeUtils.ConvertSecondsToString(Mathf.Max(0, fe.lastSeenOnline));
-        _lastOnlineText.text = time;
+        _lastOnlineText.text = TimeUtils.ConvertSecondsToString(Mathf.Max(0, fe.lastSeenOnline));
     }
 
     private void Delete()

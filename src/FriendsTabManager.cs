@@ -61,8 +61,8 @@ public class FriendsTabManager : TabManager
                 continue;
             var newEntry = Instantiate(_friendEntryTemplate, _entriesRoot);
             _entries.Add(newEntry);
-            (newEntry).transform.localScale = Vector3.one;
-            (newEntry).transform.localPosition = Vector3.zero;
+            newEntry.transform.localScale = Vector3.one;
+            newEntry.transform.localPosition = Vector3.zero;
             newEntry.gameObject.SetActive(true);
             newEntry.UpdateData(entry);
             newEntry.OnDeleteClick += OnDeleteClick;

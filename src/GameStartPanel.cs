@@ -80,9 +80,9 @@ public class GameStartPanel : BasicWindow {
     }
 
     public void RefreshNick() {
-        string getNick = SettingsManager.nick;
-        if (getNick != null)
-            NickInput.text = getNick.StripRichTags();
+        string nick = SettingsManager.nick;
+        if (nick != null)
+            NickInput.text = nick.StripRichTags();
     }
 
     /// <summary>
@@ -131,11 +131,11 @@ public class GameStartPanel : BasicWindow {
     /// </summary>
     private async void Play() {
         CSkinsManager skinManager = await App.Common.ResolveAsync<CSkinsManager>();
-        PlayerSkinItem s = SkinsManager.GetSkinResource(skinManager.Current.Value);
-        int sk = (int)s.Skin;
-        int matId = s.GetRandomMaterialId();
-        Color32 color = s.GetWorldColor();
-        NetworkManager.Instance.SendPacket(new RequestPlay(NickInput.text, sk, matId, color));
+        PlayerSkinItem skinItem = SkinsManager.GetSkinResource(skinManager.Current.Value);
+        int skinId = (int)skinItem.Skin;
+        int matId = skinItem.GetRandomMaterialId();
+        Color32 color = skinItem.GetWorldColor();
+        NetworkManager.Instance.SendPacket(new RequestPlay(NickInput.text, skinId, matId, color));
     }
 
     public async void OnSpectrateClick() {
@@ -155,9 +155,9 @@ public class GameStartPanel : BasicWindow {
         }
     }
 
-    public void SetTitle(string tit) {
-        if (tit != null)
-            _title.text = tit;
+    public void SetTitle(string title) {
+        if (title != null)
+            _title.text = title;
     }
 
     public static void Hide(bool now = false) {

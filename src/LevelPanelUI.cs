@@ -38,22 +38,22 @@ public class LevelPanelUI : EventBehaviour
     public void OnPlayerInfoUpdated(PlayerInfo e)
     {
         gameObject.SetActive(true);
-        var _level = e.packet.level;
-        var _exp = e.packet.exp;
-        var _levelTo = _level + 1;
+        var level = e.packet.level;
+        var exp = e.packet.exp;
+        var nextLevel = level + 1;
         // Exp needed to reach the current level; level 1 starts at 0.
-        var from = _level <= 1 ? 0L : _expLevels[_level - 2];
+        var from = level <= 1 ? 0L : _expLevels[level - 2];
         // Exp needed to reach the next level, the end of the current level's span.
-        var to = _expLevels[_level - 1];
-        _exp -= from;
+        var to = _expLevels[level - 1];
+        exp -= from;
         to -= from;
-        var _progress = ((float)_exp / (float)to);
-        _progressFg.transform.localScale = new Vector3(_progress, 1, 1);
-        _levelFromText.text = _level.ToString();
-        this._levelFrom.color = ColorUtils.GetPlayerLevelColor(_level);
-        _levelToText.text = _levelTo.ToString();
-        this._levelTo.color = ColorUtils.GetPlayerLevelColor(_levelTo);
-        _levelInfo.text = string.Format(Legacy_TranslationManager.GetTranslation("@Misc_Current_Level"),_level);
+        var progress = ((float)exp / (float)to);
+        _progressFg.transform.localScale = new Vector3(progress, 1, 1);
+        _levelFromText.text = level.ToString();
+        this._levelFrom.color = ColorUtils.GetPlayerLevelColor(level);
+        _levelToText.text = nextLevel.ToString();
+        this._levelTo.color = ColorUtils.GetPlayerLevelColor(nextLevel);
+        _levelInfo.text = string.Format(Legacy_TranslationManager.GetTranslation("@Misc_Current_Level"),level);
     }
 
     private static void FillCache()

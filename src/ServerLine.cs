@@ -46,9 +46,9 @@ public class ServerLine : MonoBehaviour, IPointerClickHandler {
     }
 
     public bool RefreshConnected() {
-        bool b = IsConnectedTo();
-        GetComponent<Image>().color = b ? SelectedColor : DefaultColor;
-        return b;
+        bool connected = IsConnectedTo();
+        GetComponent<Image>().color = connected ? SelectedColor : DefaultColor;
+        return connected;
     }
 
     public bool IsConnectedTo() {

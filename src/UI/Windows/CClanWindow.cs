@@ -15,10 +15,10 @@ namespace UI.Windows
 
       protected override async UniTask InitializeWindow()
 	    {
-            var _network = await App.Network.ResolveAsync<CNetworkManager>();
+            var network = await App.Network.ResolveAsync<CNetworkManager>();
 
             // Any disconnect closes the window.
-            _network.OnDisconnected.Subscribe(_ => Close());
+            network.OnDisconnected.Subscribe(_ => Close());
 	    }
     }
 }

@@ -124,14 +124,14 @@ namespace UI.Windows
 				UnityEngine.Object.Destroy(clanMemberEntry.gameObject);
 			}
 			_clanMemberEntries.Clear();
-			foreach (ClanEntry item in clanMembers)
+			foreach (ClanEntry member in clanMembers)
 			{
 				ClanWindowEntry clanWindowEntry = UnityEngine.Object.Instantiate(_clanMemberTemplate, _clanMembersRoot);
 				_clanMemberEntries.Add(clanWindowEntry);
 				clanWindowEntry.gameObject.SetActive(true);
 				// SetAsLastSibling keeps the on-screen order the same as the sorted member order.
 				clanWindowEntry.transform.SetAsLastSibling();
-				clanWindowEntry.UpdateData(item, MemberDeletePressed);
+				clanWindowEntry.UpdateData(member, MemberDeletePressed);
 			}
 		}
 
@@ -226,9 +226,9 @@ namespace UI.Windows
 			}
 			if (e.Error == 3)
 			{
-				ColorBlock colors2 = InputName.colors;
-				colors2.normalColor = new Color(1f, 0.5f, 0.5f, 1f);
-				InputName.colors = colors2;
+				ColorBlock colors = InputName.colors;
+				colors.normalColor = new Color(1f, 0.5f, 0.5f, 1f);
+				InputName.colors = colors;
 			}
 		}
 

@@ -17,15 +17,15 @@ namespace UI.Windows
 
 		public Image Crown;
 
-		public void UpdateData(int place, ClanRatingsPacket.ClanRatingStruct fe)
+		public void UpdateData(int place, ClanRatingsPacket.ClanRatingStruct rating)
 		{
 			// The crown shows only for place 1; places count from 1.
 			Crown.gameObject.SetActive(place == 1);
 			Place.text = place.ToString();
-			Tag.text = fe.shortName;
-			Name.text = fe.longName;
-			Score.text = fe.score.ToString();
-			Members.text = fe.membersCount.ToString();
+			Tag.text = rating.shortName;
+			Name.text = rating.longName;
+			Score.text = rating.score.ToString();
+			Members.text = rating.membersCount.ToString();
 		}
 	}
 }

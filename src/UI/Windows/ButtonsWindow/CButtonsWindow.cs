@@ -33,11 +33,11 @@ namespace UI.Windows.ButtonsWindow
 
         protected override async UniTask InitializeWindow()
         {
-            CSettings ctx = App.Common.Resolve<CSettings>();
+            CSettings settings = App.Common.Resolve<CSettings>();
 
             // TakeWhile ends the stream at the first true value, so the window stays closed while
             // the tutorial is pending and opens once on completion.
-            ctx.TutorialCompleted
+            settings.TutorialCompleted
                .DistinctUntilChanged()
                .TakeWhile(completed => !completed)
                .Subscribe(OnTutorialPending, OnTutorialCompleted);
@@ -70,7 +70,7 @@ namespace UI.Windows.ButtonsWindow
             // spectating still shows it.
             ChatButtonActive = mgr.GameState
                                   .Select(s => s != GameState.BattleSession)
-                                  .CombineLatest(ctx.TutorialCompleted,
+                                  .CombineLatest(settings.TutorialCompleted,
                                                  (state, tutor) => state && tutor)
                                   .ToReactiveProperty();
 

@@ -89,16 +89,16 @@ namespace UI.Windows.ChatWindow
             _selectedRoom = SettingsManager.desiredCluster;
             var selected = false;
 
-            var crs = GetComponentsInChildren<ChatRoomSelector>(true);
-            foreach (var cRs in crs)
+            var selectors = GetComponentsInChildren<ChatRoomSelector>(true);
+            foreach (var selector in selectors)
             {
-                _rooms.Add(cRs.Cluster, cRs);
-                cRs.OnClick += cluster => JoinRoom(cRs);
+                _rooms.Add(selector.Cluster, selector);
+                selector.OnClick += cluster => JoinRoom(selector);
 
-                if (cRs.Cluster == _selectedRoom)
+                if (selector.Cluster == _selectedRoom)
                 {
                     selected = true;
-                    _roomsSelector.transform.SetParent(cRs.transform);
+                    _roomsSelector.transform.SetParent(selector.transform);
                     _roomsSelector.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
                 }
             }
@@ -125,12 +125,12 @@ namespace UI.Windows.ChatWindow
         /// <summary>
         /// Moves the highlight under the clicked selector before reconnecting to its cluster.
         /// </summary>
-        private void JoinRoom(ChatRoomSelector crs)
+        private void JoinRoom(ChatRoomSelector selector)
         {
-            _roomsSelector.transform.SetParent(crs.transform);
+            _roomsSelector.transform.SetParent(selector.transform);
             _roomsSelector.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
 
-            JoinRoom(crs.Cluster);
+            JoinRoom(selector.Cluster);
         }
 
         /// <summary>
@@ -139,14 +139,14 @@ namespace UI.Windows.ChatWindow
         /// </summary>
         public void SetConfig(Network.ChatConfig config)
         {
-            foreach (var cRooms in _rooms.Keys)
+            foreach (var cluster in _rooms.Keys)
             {
-                _rooms[cRooms].gameObject.SetActive(true);
+                _rooms[cluster].gameObject.SetActive(true);
 
                 var rooms = config.Rooms();
-                if (Array.IndexOf(rooms, cRooms.ToString()) == -1)
+                if (Array.IndexOf(rooms, cluster.ToString()) == -1)
                 {
-                    _rooms[cRooms].gameObject.SetActive(false);
+                    _rooms[cluster].gameObject.SetActive(false);
                 }                    
             }
 
@@ -186,8 +186,7 @@ namespace UI.Windows.ChatWindow
             if (FriendsHolder.IsFriend(message.userId))
                 return;
 
-            var window = await App.UI.ResolveWindow<CFriendRequest>();
-            var popup = window;
+            var popup = await App.UI.ResolveWindow<CFriendRequest>();
             var settings = new FriendRequestPopupSettings { PlayerName = message.name, PlayerLevel = message.level, ClanTag = message.clanTag };
             var requestPopupResult = await popup.OpenAndResultAsync(settings, ObserveWindowStage.Closing);
             if (requestPopupResult.Result == CommonPopupResult.Ok)
@@ -390,13 +389,13 @@ namespace UI.Windows.ChatWindow
             }
             else if (action.action == "friendRequest")
             {
-                var fr = JsonUtility.FromJson<FriendRequestIn>(message);
-                FriendRequestReceived(fr);
+                var friendRequest = JsonUtility.FromJson<FriendRequestIn>(message);
+                FriendRequestReceived(friendRequest);
             }
             else if (action.action == "requestClanInvite")
             {
-                var cl = JsonUtility.FromJson<ClanInviteIn>(message);
-                ClanRequestReceived(cl);
+                var clanInvite = JsonUtility.FromJson<ClanInviteIn>(message);
+                ClanRequestReceived(clanInvite);
             }
             else
             {
@@ -408,68 +407,66 @@ namespace UI.Windows.ChatWindow
         /// While the request popup is already open, a second request is answered as busy instead of
         /// queued.
         /// </summary>
-        private async void FriendRequestReceived(FriendRequestIn fr)
+        private async void FriendRequestReceived(FriendRequestIn friendRequest)
         {
-            var window = await App.UI.ResolveWindow<CPlayerRequestPopup>();
-            var playerRequestPopup = window;
+            var playerRequestPopup = await App.UI.ResolveWindow<CPlayerRequestPopup>();
             
             if(!playerRequestPopup.IsClosed.Value)
             {
-                NetworkManager.Instance.SendPacket(new RequestAnswerFriend(-1, RequestAnswerFriend.BUSY, fr.userId));
+                NetworkManager.Instance.SendPacket(new RequestAnswerFriend(-1, RequestAnswerFriend.BUSY, friendRequest.userId));
                 return;
             }
 
             var settings = new PlayerRequestPopupSettings()
             {
                 Text = TranslationManager.GetTranslation("popup.addfriendrequest"),
-                ClanTag = fr.clanTag,
-                PlayerLevel = fr.level,
-                PlayerName = fr.name
+                ClanTag = friendRequest.clanTag,
+                PlayerLevel = friendRequest.level,
+                PlayerName = friendRequest.name
             };
 
             var result = await playerRequestPopup.OpenAndResultAsync(settings, ObserveWindowStage.Closing);
             var accept = result == PlayerRequestPopupResult.Accept;
 
             if (_socket != null && _socket.IsOpen)
-                _socket.Send(JsonUtility.ToJson(new FriendAnswerOut(fr.userId, SettingsManager.nick, accept)));
+                _socket.Send(JsonUtility.ToJson(new FriendAnswerOut(friendRequest.userId, SettingsManager.nick, accept)));
             
-            NetworkManager.Instance.SendPacket(new RequestAnswerFriend(-1, accept ? RequestAnswerFriend.ACCEPTED : RequestAnswerFriend.DECLINED, fr.userId));
+            NetworkManager.Instance.SendPacket(new RequestAnswerFriend(-1, accept ? RequestAnswerFriend.ACCEPTED : RequestAnswerFriend.DECLINED, friendRequest.userId));
         }
 
         /// <summary>
         /// Invites are ignored silently while the player already has a clan; busy answers reuse the
         /// friend answer packet.
         /// </summary>
-        private async void ClanRequestReceived(ClanInviteIn cl)
+        private async void ClanRequestReceived(ClanInviteIn clanInvite)
         {
             var acc = App.Network.Resolve<CAccountInfo>();
             if (acc.HaveClan.Value)
                 return;
 
-            var window = await App.UI.ResolveWindow<CPlayerRequestPopup>();
-            var playerRequestPopup = window;
+            var playerRequestPopup = await App.UI.ResolveWindow<CPlayerRequestPopup>();
 
             if (!playerRequestPopup.IsClosed.Value)
             {
-                NetworkManager.Instance.SendPacket(new RequestAnswerFriend(-1, RequestAnswerFriend.BUSY, cl.userId));
+                NetworkManager.Instance.SendPacket(new RequestAnswerFriend(-1, RequestAnswerFriend.BUSY, clanInvite.userId));
                 return;
             }
             
             var settings = new PlayerRequestPopupSettings()
             {
                 Text = TranslationManager.GetTranslation("popup.inviteclanrequest"),
-                ClanTag = cl.clanTag,
-                PlayerLevel = cl.level,
-                PlayerName = cl.name
+                ClanTag = clanInvite.clanTag,
+                PlayerLevel = clanInvite.level,
+                PlayerName = clanInvite.name
             };
 
             var result = await playerRequestPopup.OpenAndResultAsync(settings, ObserveWindowStage.Closing);
             var accept = result == PlayerRequestPopupResult.Accept;
 
             if (_socket != null && _socket.IsOpen)
-                _socket.Send(JsonUtility.ToJson(new ClanInviteAnswerOut(cl.clanId, SettingsManager.nick, accept)));
+                _socket.Send(JsonUtility.ToJson(new ClanInviteAnswerOut(clanInvite.clanId, SettingsManager.nick, accept)));
             
-            NetworkManager.Instance.SendPacket(new RequestClanInviteAnswer(cl.clanId, accept));
+            NetworkManager.Instance.SendPacket(new RequestClanInviteAnswer(clanInvite.clanId, accept));
         }
 
         /// <summary>
@@ -477,23 +474,23 @@ namespace UI.Windows.ChatWindow
         /// </summary>
         private void AddMessage(ChatMessageIn chatMessage)
         {
-            ChatEntry msg;
+            ChatEntry entry;
             if (_entries.Count > 50)
             {
-                msg = _entries.Dequeue();
+                entry = _entries.Dequeue();
             }
             else
             {
-                msg = Instantiate(_chatEntryTemplate, _chatRoot);
-                msg.OnMessageClicked += MessageClicked;
+                entry = Instantiate(_chatEntryTemplate, _chatRoot);
+                entry.OnMessageClicked += MessageClicked;
             }
 
-            _entries.Enqueue(msg);
+            _entries.Enqueue(entry);
 
-            msg.gameObject.SetActive(true);
+            entry.gameObject.SetActive(true);
             // Newest message goes on top; a reused row moves from the bottom to the top.
-            msg.transform.SetAsFirstSibling();
-            msg.Setup(chatMessage);            
+            entry.transform.SetAsFirstSibling();
+            entry.Setup(chatMessage);            
         }
     }
 }

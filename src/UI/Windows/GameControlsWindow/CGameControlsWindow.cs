@@ -48,7 +48,7 @@ namespace UI.Windows.GameControlsWindow
             var cSettings = App.Common.Resolve<CSettings>();
 
             // True only while the tutorial is unfinished and no forced hide is requested.
-            var hideByTutor = Observable.CombineLatest(
+            var showForTutorial = Observable.CombineLatest(
                 cSettings.TutorialCompleted,
                 HideControlsWhileTutorial,
                 (tutorCompleted, forceHide) =>
@@ -60,7 +60,7 @@ namespace UI.Windows.GameControlsWindow
 
             // The window opens if either condition holds, so a battle session shows the controls
             // even when the tutorial flag says hide.
-            Observable.CombineLatest(hideByTutor, sessionState, (one, two) => one | two)
+            Observable.CombineLatest(showForTutorial, sessionState, (forTutorial, inBattle) => forTutorial | inBattle)
                 .Subscribe(thenShow =>
                 {
                     if (thenShow)

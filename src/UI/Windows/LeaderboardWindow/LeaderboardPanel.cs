@@ -57,9 +57,9 @@ namespace UI.Windows.LeaderboardWindow
             _nicks = new LeaderBoardEntry[7];
             for (int i = 0; i < 7; i++)
             {
-                LeaderBoardEntry instantiate = Instantiate(_entryTemplate, _entryTemplate.transform.parent);
-                instantiate.SetIndex(i);
-                _nicks[i] = instantiate;
+                LeaderBoardEntry entry = Instantiate(_entryTemplate, _entryTemplate.transform.parent);
+                entry.SetIndex(i);
+                _nicks[i] = entry;
             }
 
             // The template only serves as a prefab for the seven clones, so it is hidden after
